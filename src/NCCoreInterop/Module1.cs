@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using EllemexConnect;
 using EllemexConnect.Core;
 using ListenerNode = std.ListenerTreeValue._Node;
+using INCService = EllemexConnect.Core.INCService;
+using INCNotifier = EllemexConnect.Core.INCNotifier;
 
 internal partial class Module1 {
     private const int HResultFail = unchecked((int)0x80004005);

@@ -6,11 +6,6 @@ using System.Runtime.CompilerServices;
 
 internal partial class Module1 {
 
-	[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public unsafe extern static void delete(void* pointer);
-
 	internal static EllemexConnect.Core.DAVFileServiceMethodType ToCoreMethodType(EllemexConnect.DAVFileServiceMethodType methodType)
 	{
 	switch (methodType) {
