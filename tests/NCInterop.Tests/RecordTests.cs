@@ -32,7 +32,7 @@ public unsafe class RecordTests
         Assert.Equal(3, Module1.AddRef((SubscriptionRecord*) record));
         Assert.Equal(4, Module1.AddPropertyArrayRef((bf*) record));
         Assert.Equal(5, Module1.AddResourceArrayRef((ds*) record));
-        Assert.Equal(6u, Module1.AddRef((IStreamCppPrxy*) (record - 4)));
+        Assert.Equal(6u, Module1.AddRef((IStreamCppPrxy*) (record - 4))); // a stream proxy counts at +8
 
         Assert.Equal(3, Module1.GetServiceState((o*) record));
         Assert.Equal(3, Module1.GetDeviceState((fx*) record));
