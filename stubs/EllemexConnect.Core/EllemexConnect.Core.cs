@@ -70,12 +70,6 @@ namespace EllemexConnect.Core
 
     public class NCCoreException : Exception { }
 
-    public class NCDAVProperty : INCDAVProperty
-    {
-        public NCDAVProperty(NCDAVPropertyTypes type) { Type = type; }
-        public NCDAVPropertyTypes Type { get; }
-    }
-
     public static class NCInfoServiceFactory
     {
         public static INCService CreateInfoService() { return new NCInfoService(); }

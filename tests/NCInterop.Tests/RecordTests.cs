@@ -48,11 +48,16 @@ public unsafe class RecordTests
 
     private class FileService : Core.IDAVFileService { }
 
+    private class Property : Core.INCDAVProperty
+    {
+        public Core.NCDAVPropertyTypes Type { get { return Core.NCDAVPropertyTypes.ELockHandle; } }
+    }
+
     [Fact]
     public void DavProxiesHandOnTheirManagedPropertyAndFileService()
     {
         byte* property = Native.Alloc(8);
-        Module1.InitPropertyRoot((dn*) (property + 4), new Core.NCDAVProperty(Core.NCDAVPropertyTypes.ELockHandle));
+        Module1.InitPropertyRoot((dn*) (property + 4), new Property());
         Assert.Equal(DAVPropertyTypes.ELockHandle, Module1.GetPropertyType((DAVPropertyCppPrxy*) property));
 
         byte* service = Native.Alloc(8);
