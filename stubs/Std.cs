@@ -241,16 +241,16 @@ internal partial class Module1 {
     }
     // auto_ptr::reset: deletes the held pointer when another one is given.
     internal static unsafe void avy(std.em* e, NCDevicesManagerCppPrxy* _Ptr) {
-        if (*(NCDevicesManagerCppPrxy**)e != _Ptr) {
-            delete(*(void**)e);
+        if (GetDevicesManagerPtr(e) != _Ptr) {
+            delete(GetDevicesManagerPtr(e));
         }
-        *(NCDevicesManagerCppPrxy**)e = _Ptr;
+        InitDevicesManagerPtr(e, _Ptr);
     }
     internal static unsafe void avu(std.el* e, NCNotifierCppPrxy* _Ptr) {
-        if (*(NCNotifierCppPrxy**)e != _Ptr) {
-            delete(*(void**)e);
+        if (GetNotifierPtr(e) != _Ptr) {
+            delete(GetNotifierPtr(e));
         }
-        *(NCNotifierCppPrxy**)e = _Ptr;
+        InitNotifierPtr(e, _Ptr);
     }
     // basic_string::c_str: +4 holds the characters while the capacity (+24) is under 16, else a pointer to them.
     internal static unsafe sbyte* cet(std.bb* e) {

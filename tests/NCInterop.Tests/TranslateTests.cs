@@ -36,17 +36,12 @@ public class TranslateTests
         Check<DAVPropertyTypes, Core.NCDAVPropertyTypes>(Module1.ToCoreType, Core.NCDAVPropertyTypes.DAVProp_ResourceType, Names<DAVPropertyTypes>("DAVP"));
     }
 
+    // Only the translations that handle every member of their enum: the others fall back in the test above.
     [Fact]
     public void ValuesOutsideTheEnumFallBack()
     {
-        Assert.Equal(ServiceType.Unknown, Module1.Translate((Core.NCServiceSpec.ServiceType) 99));
-        Assert.Equal(Core.NCServiceSpec.ServiceType.Unknown, Module1.Translate((ServiceType) 99));
-        Assert.Equal(Core.NCDeviceSpec.DeviceType.Undefined, Module1.Translate((DeviceType) 99));
         Assert.Equal(ConnectionState.Unknown, Module1.Translate((Core.ConnectionState) 99));
         Assert.Equal(Core.DAVFileServiceMethodType.EUndefined, Module1.ToCoreMethodType((DAVFileServiceMethodType) 99));
-        Assert.Equal(DAVPropertyTypes.EBase64Binary, Module1.ToNativePropertyType((Core.NCDAVPropertyTypes) 99));
-        Assert.Equal(DeviceType.EAny, Module1.ToNativeDeviceType((Core.NCDeviceSpec.DeviceType) 99));
         Assert.Equal(Core.DAVFileChangeEventType.DAVFileUnknownChange, Module1.ToCoreType((DAVFileChangeEventType) 99));
-        Assert.Equal(Core.NCDAVPropertyTypes.DAVProp_ResourceType, Module1.ToCoreType((DAVPropertyTypes) 99));
     }
 }
