@@ -28,7 +28,7 @@ internal static class Program
         NCString* deviceid = (NCString*) Module1.@new(8u);
         fixed (char* chars = args[0])
         {
-            Module1.akd(deviceid, chars);
+            Module1.ConstructNCString(deviceid, chars);
         }
         InfoServiceCppPrxy* client = (InfoServiceCppPrxy*) Module1.CreateInfoServiceClient(deviceid, (INCCore*) core);
         Core.NCInfoServiceClient info = (Core.NCInfoServiceClient) Module1.GetInfoServiceRoot((dz*) ((byte*) client + 4));

@@ -38,7 +38,7 @@ internal partial class Module1
         {
             if (CppPrxy != null)
             {
-                res = bff(CppPrxy, NetProxy);
+                res = ConstructServiceProxy(CppPrxy, NetProxy);
             }
             else
             {
@@ -65,7 +65,7 @@ internal partial class Module1
         {
             if (CppPrxy != null)
             {
-                res = atb(CppPrxy, deviceid, core);
+                res = ConstructInfoServiceProxy(CppPrxy, deviceid, core);
             }
             else
             {
@@ -197,7 +197,7 @@ internal partial class Module1
         {
             if (CppPrxy != null)
             {
-                res = aty(CppPrxy, @params);
+                res = ConstructCoreProxy(CppPrxy, @params);
             }
             else
             {
@@ -261,7 +261,7 @@ internal partial class Module1
                     {
                         if (CppPrxy != null)
                         {
-                            pINCDevicesManager = azo(CppPrxy, NetProxy);
+                            pINCDevicesManager = ConstructDevicesManagerProxy(CppPrxy, NetProxy);
                         }
                         else
                         {
@@ -276,7 +276,7 @@ internal partial class Module1
                             delete((void*) CppPrxy);
                         }
                     }
-                    avy((std.em*) p, pINCDevicesManager);
+                    ResetDevicesManagerPtr((std.em*) p, pINCDevicesManager);
                 }
             }
             finally
@@ -310,7 +310,7 @@ internal partial class Module1
                     {
                         if (CppPrxy != null)
                         {
-                            pINCNotifier = bed(CppPrxy, NetProxy);
+                            pINCNotifier = ConstructNotifierProxy(CppPrxy, NetProxy);
                         }
                         else
                         {
@@ -325,7 +325,7 @@ internal partial class Module1
                             delete((void*) CppPrxy);
                         }
                     }
-                    avu((std.el*) p, pINCNotifier);
+                    ResetNotifierPtr((std.el*) p, pINCNotifier);
                 }
             }
             finally
@@ -522,7 +522,7 @@ internal partial class Module1
 
     unsafe internal static std.ea.iterator* FindListener(std.ea* e, std.ea.iterator* i, IMasterRegistrationStateListener** _Keyval)
     {
-        std.eq._Node* node = axr(e, _Keyval);
+        std.eq._Node* node = FindLowerBound(e, _Keyval);
         *((int*) i) = 0;
         *((int*) ((byte*) i + 4)) = (int) node;
         if (e == null)
@@ -600,13 +600,13 @@ internal partial class Module1
 
     unsafe internal static std.ea.iterator* Increment(std.ea.iterator* e)
     {
-        ayf((std.ea.const_iterator*) e);
+        MoveNext((std.ea.const_iterator*) e);
         return e;
     }
 
     unsafe internal static std.ea.const_iterator* Decrement(std.ea.const_iterator* e)
     {
-        axy(e);
+        MovePrevious(e);
         return e;
     }
 
@@ -648,7 +648,7 @@ internal partial class Module1
 
     unsafe internal static std.ea.const_iterator* Increment(std.ea.const_iterator* e)
     {
-        ayf(e);
+        MoveNext(e);
         return e;
     }
 

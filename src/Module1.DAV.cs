@@ -228,7 +228,7 @@ internal partial class Module1 {
 
 	internal unsafe static std.ar.iterator* ListenerLowerBound(std.ar* map, std.ar.iterator* iterator, EllemexConnect.IDAVChangeListener** _Keyval)
 	{
-			std.bk._Node* node = aog(map, _Keyval);
+			std.bk._Node* node = FindLowerBound(map, _Keyval);
 		((*(int*)iterator))=0;
 		((*(int*)((int*)iterator+1)))=(int)node;
 		if (map==null) {
@@ -307,13 +307,13 @@ internal partial class Module1 {
 
 	internal unsafe static std.ar.iterator* AdvanceListenerIterator(std.ar.iterator* iterator)
 	{
-		aov((std.ar.const_iterator*)iterator);
+		MoveNext((std.ar.const_iterator*)iterator);
 		return iterator;
 	}
 
 	internal unsafe static std.ar.const_iterator* RetreatListenerConstIterator(std.ar.const_iterator* iterator)
 	{
-		aoo(iterator);
+		MovePrevious(iterator);
 		return iterator;
 	}
 
@@ -381,7 +381,7 @@ internal partial class Module1 {
 
 	internal unsafe static std.ar.const_iterator* AdvanceListenerConstIterator(std.ar.const_iterator* iterator)
 	{
-		aov(iterator);
+		MoveNext(iterator);
 		return iterator;
 	}
 
@@ -633,7 +633,7 @@ internal partial class Module1 {
 
 	internal unsafe static sbyte* LogicErrorWhat(std.logic_error* error)
 	{
-		return cet((std.bb*)((byte*)error+12));
+		return CStr((std.bb*)((byte*)error+12));
 	}
 
 	internal static EllemexConnect.DAVPropertyTypes ToNativePropertyType(EllemexConnect.Core.NCDAVPropertyTypes type)

@@ -448,7 +448,7 @@ internal partial class Module1
 	internal unsafe static NCException* ConstructNCException(NCException* e, NCException* i)
 	{
 		*(int*)e = *(int*)(void*)i;
-		akd((NCString*)((byte*)e + 4), (NCString*)((byte*)i + 4));
+		ConstructNCString((NCString*)((byte*)e + 4), (NCString*)((byte*)i + 4));
 		return e;
 	}
 
@@ -501,7 +501,7 @@ internal partial class Module1
 	internal unsafe static NCException* ConstructNCException(NCException* e, NCErrorCode code, char* desc)
 	{
 		*(int*)e = (int)code;
-		akd((NCString*)((byte*)e + 4), desc);
+		ConstructNCString((NCString*)((byte*)e + 4), desc);
 		return e;
 	}
 

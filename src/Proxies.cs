@@ -27,14 +27,14 @@ internal partial class Module1
         }
     }
 
-    unsafe internal static NCServiceCppPrxy* bff(NCServiceCppPrxy* e, Core.INCService t)
+    unsafe internal static NCServiceCppPrxy* ConstructServiceProxy(NCServiceCppPrxy* e, Core.INCService t)
     {
         ZeroProxy(e, 12);
         CreateServiceRoot((ServiceRoot*) ((byte*) e + 4), t);
         return e;
     }
 
-    unsafe internal static InfoServiceCppPrxy* atb(InfoServiceCppPrxy* e, NCString* deviceid, INCCore* core)
+    unsafe internal static InfoServiceCppPrxy* ConstructInfoServiceProxy(InfoServiceCppPrxy* e, NCString* deviceid, INCCore* core)
     {
         ZeroProxy(e, 8);
         dz* root = InitInfoServiceRoot((dz*) ((byte*) e + 4));
@@ -42,7 +42,7 @@ internal partial class Module1
         return e;
     }
 
-    unsafe internal static NCCoreCppPrxy* aty(NCCoreCppPrxy* e, StartupParams* @params)
+    unsafe internal static NCCoreCppPrxy* ConstructCoreProxy(NCCoreCppPrxy* e, StartupParams* @params)
     {
         ZeroProxy(e, 132);
         AssignCoreRoot(InitCoreRoot((ej*) ((byte*) e + 4)), Core.NCCoreFactory.CreateNCCore());
@@ -56,14 +56,14 @@ internal partial class Module1
         return e;
     }
 
-    unsafe internal static NCDevicesManagerCppPrxy* azo(NCDevicesManagerCppPrxy* e, Core.INCDevicesManager t)
+    unsafe internal static NCDevicesManagerCppPrxy* ConstructDevicesManagerProxy(NCDevicesManagerCppPrxy* e, Core.INCDevicesManager t)
     {
         ZeroProxy(e, 44);
         AssignDevicesManagerRoot(InitDevicesManagerRoot((fu*) ((byte*) e + 4)), t);
         return e;
     }
 
-    unsafe internal static NCNotifierCppPrxy* bed(NCNotifierCppPrxy* e, Core.INCNotifier t)
+    unsafe internal static NCNotifierCppPrxy* ConstructNotifierProxy(NCNotifierCppPrxy* e, Core.INCNotifier t)
     {
         ZeroProxy(e, 8);
         CreateNotifierRoot((NotifierRoot*) ((byte*) e + 4), t);

@@ -1,6 +1,6 @@
 // Stand-in for the native EllemexConnect SDK (C++), whose headers and library are not to be had here:
 // its enums, its types as opaque structs reached only by byte offsets, and the NCString constructors
-// (akd) compiled into the module. An NCString is +0 its length, +4 a 0-terminated UTF-16 buffer from new.
+// compiled into the module. An NCString is +0 its length, +4 a 0-terminated UTF-16 buffer from new.
 namespace EllemexConnect {
     internal enum ServiceType { Undefined, Master, Proxy, Device, Local, Unknown }
     internal enum DeviceType { Undefined, Service, CppService, NetService, Controller, EAny, EBDD, EDVD, ELocal, EONL }
@@ -48,7 +48,7 @@ namespace EllemexConnect {
 }
 
 internal partial class Module1 {
-    internal static unsafe EllemexConnect.NCString* akd(EllemexConnect.NCString* e, char* text) {
+    internal static unsafe EllemexConnect.NCString* ConstructNCString(EllemexConnect.NCString* e, char* text) {
         int length = 0;
         while (text[length] != '\0') {
             length++;
@@ -61,7 +61,7 @@ internal partial class Module1 {
         *(int*)((byte*)e + 4) = (int)buffer;
         return e;
     }
-    internal static unsafe EllemexConnect.NCString* akd(EllemexConnect.NCString* e, EllemexConnect.NCString* i) {
-        return akd(e, GetNCStringBuffer(i));
+    internal static unsafe EllemexConnect.NCString* ConstructNCString(EllemexConnect.NCString* e, EllemexConnect.NCString* i) {
+        return ConstructNCString(e, GetNCStringBuffer(i));
     }
 }

@@ -161,22 +161,22 @@ internal partial class Module1 {
         *(ListenerNode**)((byte*)e + 4) = node;
     }
     // The master-registration (ea) and DAV (ar) listener maps have the same layout.
-    internal static unsafe std.eq._Node* axr(std.ea* e, IMasterRegistrationStateListener** _Keyval) {
+    internal static unsafe std.eq._Node* FindLowerBound(std.ea* e, IMasterRegistrationStateListener** _Keyval) {
         return (std.eq._Node*)FindLowerBound((std.ListenerMap*)e, (IDeviceChangeListener**)_Keyval);
     }
-    internal static unsafe void ayf(std.ea.const_iterator* e) {
+    internal static unsafe void MoveNext(std.ea.const_iterator* e) {
         MoveNext((std.ListenerMap.const_iterator*)e);
     }
-    internal static unsafe void axy(std.ea.const_iterator* e) {
+    internal static unsafe void MovePrevious(std.ea.const_iterator* e) {
         MovePrevious((std.ListenerMap.const_iterator*)e);
     }
-    internal static unsafe std.bk._Node* aog(std.ar* e, IDAVChangeListener** _Keyval) {
+    internal static unsafe std.bk._Node* FindLowerBound(std.ar* e, IDAVChangeListener** _Keyval) {
         return (std.bk._Node*)FindLowerBound((std.ListenerMap*)e, (IDeviceChangeListener**)_Keyval);
     }
-    internal static unsafe void aov(std.ar.const_iterator* e) {
+    internal static unsafe void MoveNext(std.ar.const_iterator* e) {
         MoveNext((std.ListenerMap.const_iterator*)e);
     }
-    internal static unsafe void aoo(std.ar.const_iterator* e) {
+    internal static unsafe void MovePrevious(std.ar.const_iterator* e) {
         MovePrevious((std.ListenerMap.const_iterator*)e);
     }
     // _Tree::operator= of the callback set (value: 8-byte key, CallbackRoot at +8; colour at +24) and of
@@ -240,20 +240,20 @@ internal partial class Module1 {
         return copy;
     }
     // auto_ptr::reset: deletes the held pointer when another one is given.
-    internal static unsafe void avy(std.em* e, NCDevicesManagerCppPrxy* _Ptr) {
+    internal static unsafe void ResetDevicesManagerPtr(std.em* e, NCDevicesManagerCppPrxy* _Ptr) {
         if (GetDevicesManagerPtr(e) != _Ptr) {
             delete(GetDevicesManagerPtr(e));
         }
         InitDevicesManagerPtr(e, _Ptr);
     }
-    internal static unsafe void avu(std.el* e, NCNotifierCppPrxy* _Ptr) {
+    internal static unsafe void ResetNotifierPtr(std.el* e, NCNotifierCppPrxy* _Ptr) {
         if (GetNotifierPtr(e) != _Ptr) {
             delete(GetNotifierPtr(e));
         }
         InitNotifierPtr(e, _Ptr);
     }
     // basic_string::c_str: +4 holds the characters while the capacity (+24) is under 16, else a pointer to them.
-    internal static unsafe sbyte* cet(std.bb* e) {
+    internal static unsafe sbyte* CStr(std.bb* e) {
         if (*(uint*)((byte*)e + 24) < 16u) {
             return (sbyte*)((byte*)e + 4);
         }

@@ -66,7 +66,7 @@ public unsafe class CoreProxyTests
         NCString* deviceid = (NCString*) Native.Alloc(8);
         fixed (char* chars = "dev-7")
         {
-            Module1.akd(deviceid, chars);
+            Module1.ConstructNCString(deviceid, chars);
         }
         InfoServiceCppPrxy* client = (InfoServiceCppPrxy*) Module1.CreateInfoServiceClient(deviceid, (INCCore*) core);
         Core.NCInfoServiceClient managed = (Core.NCInfoServiceClient) Module1.GetInfoServiceRoot((dz*) ((byte*) client + 4));
