@@ -31,7 +31,7 @@ internal static class Program
             Module1.ConstructNCString(deviceid, chars);
         }
         InfoServiceCppPrxy* client = (InfoServiceCppPrxy*) Module1.CreateInfoServiceClient(deviceid, (INCCore*) core);
-        Core.NCInfoServiceClient info = (Core.NCInfoServiceClient) Module1.GetInfoServiceRoot((dz*) ((byte*) client + 4));
+        Core.NCInfoServiceClient info = (Core.NCInfoServiceClient) Module1.GetInfoServiceRoot((InfoServiceRoot*) ((byte*) client + 4));
         Console.WriteLine("info-service client for device: " + info.DeviceId);
 
         IStreamCppPrxy* stream = (IStreamCppPrxy*) Module1.@new(12u);

@@ -84,18 +84,18 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static dz* InitInfoServiceRoot(dz* e)
+    unsafe internal static InfoServiceRoot* InitInfoServiceRoot(InfoServiceRoot* e)
     {
-        dz* r;
+        InfoServiceRoot* r;
         IntPtr p = (IntPtr) System.Runtime.InteropServices.GCHandle.Alloc(null);
         *((int*) e) = p.ToInt32();
         r = e;
         return r;
     }
 
-    unsafe internal static dz* InitInfoServiceRoot(dz* e, Core.INCInfoService t)
+    unsafe internal static InfoServiceRoot* InitInfoServiceRoot(InfoServiceRoot* e, Core.INCInfoService t)
     {
-        dz* r;
+        InfoServiceRoot* r;
         IntPtr p = (IntPtr) System.Runtime.InteropServices.GCHandle.Alloc(t);
         *((int*) e) = p.ToInt32();
         r = e;
@@ -103,7 +103,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static void FreeInfoServiceRoot(dz* e)
+    unsafe internal static void FreeInfoServiceRoot(InfoServiceRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -112,9 +112,9 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static dz* AssignInfoServiceRoot(dz* e, Core.INCInfoService t)
+    unsafe internal static InfoServiceRoot* AssignInfoServiceRoot(InfoServiceRoot* e, Core.INCInfoService t)
     {
-        dz* r;
+        InfoServiceRoot* r;
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Target = t;
@@ -122,7 +122,7 @@ internal partial class Module1
         return r;
     }
 
-    unsafe internal static Core.INCInfoService GetInfoServiceRoot(dz* e)
+    unsafe internal static Core.INCInfoService GetInfoServiceRoot(InfoServiceRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -222,7 +222,7 @@ internal partial class Module1
 
     unsafe internal static void FreeEntryRoot(std.ee* e)
     {
-        ed* q = (ed*) ((byte*) e + 4);
+        MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
@@ -231,7 +231,7 @@ internal partial class Module1
 
     unsafe internal static void FreeEntryRoot(std.ef* e)
     {
-        ed* q = (ed*) ((byte*) e + 4);
+        MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
@@ -250,7 +250,7 @@ internal partial class Module1
                 WaitForSingleObject(*((void**) ((byte*) e + 128)), uint.MaxValue);
                 if (*p == 0)
                 {
-                    Core.INCDevicesManager NetProxy = CoreRootTarget((ej*) ((byte*) e + 4)).GetDevicesManager();
+                    Core.INCDevicesManager NetProxy = CoreRootTarget((CoreRoot*) ((byte*) e + 4)).GetDevicesManager();
                     if (NetProxy == null)
                     {
                         return null;
@@ -299,7 +299,7 @@ internal partial class Module1
                 WaitForSingleObject(*((void**) ((byte*) e + 128)), uint.MaxValue);
                 if (*p == 0)
                 {
-                    Core.INCNotifier NetProxy = CoreRootTarget((ej*) ((byte*) e + 4)).GetNotifier();
+                    Core.INCNotifier NetProxy = CoreRootTarget((CoreRoot*) ((byte*) e + 4)).GetNotifier();
                     if (NetProxy == null)
                     {
                         return null;
@@ -344,9 +344,9 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static ej* InitCoreRoot(ej* e)
+    unsafe internal static CoreRoot* InitCoreRoot(CoreRoot* e)
     {
-        ej* r;
+        CoreRoot* r;
         IntPtr p = (IntPtr) System.Runtime.InteropServices.GCHandle.Alloc(null);
         *((int*) e) = p.ToInt32();
         r = e;
@@ -354,7 +354,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static void FreeCoreRoot(ej* e)
+    unsafe internal static void FreeCoreRoot(CoreRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -363,9 +363,9 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static ej* AssignCoreRoot(ej* e, Core.INCCore t)
+    unsafe internal static CoreRoot* AssignCoreRoot(CoreRoot* e, Core.INCCore t)
     {
-        ej* r;
+        CoreRoot* r;
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Target = t;
@@ -373,14 +373,14 @@ internal partial class Module1
         return r;
     }
 
-    unsafe internal static Core.INCCore GetCoreRoot(ej* e)
+    unsafe internal static Core.INCCore GetCoreRoot(CoreRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         return (Core.INCCore) h.Target;
     }
 
-    unsafe internal static Core.INCCore CoreRootTarget(ej* e)
+    unsafe internal static Core.INCCore CoreRootTarget(CoreRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -438,14 +438,14 @@ internal partial class Module1
         return *((int*) ((byte*) e + 4)) != *((int*) ((byte*) _Right + 4));
     }
 
-    unsafe internal static ed* InitListenerRoot(ed* e, MasterRegistrationStateListenerNetPrxy t)
+    unsafe internal static MasterListenerRoot* InitListenerRoot(MasterListenerRoot* e, MasterRegistrationStateListenerNetPrxy t)
     {
         IntPtr p = (IntPtr) System.Runtime.InteropServices.GCHandle.Alloc(t);
         *((int*) e) = p.ToInt32();
         return e;
     }
 
-    unsafe internal static ed* InitListenerRoot(ed* e, ed* _Right)
+    unsafe internal static MasterListenerRoot* InitListenerRoot(MasterListenerRoot* e, MasterListenerRoot* _Right)
     {
         IntPtr p = new IntPtr(*((int*) _Right));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -455,7 +455,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static void FreeListenerRoot(ed* e)
+    unsafe internal static void FreeListenerRoot(MasterListenerRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -463,7 +463,7 @@ internal partial class Module1
         *((int*) e) = 0;
     }
 
-    unsafe internal static MasterRegistrationStateListenerNetPrxy GetListenerRoot(ed* e)
+    unsafe internal static MasterRegistrationStateListenerNetPrxy GetListenerRoot(MasterListenerRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -579,7 +579,7 @@ internal partial class Module1
     unsafe internal static void DestroyNode(std.fa* e, std.eq._Node* _Ptr)
     {
         std.ef* value = (std.ef*) ((byte*) _Ptr + 12);
-        ed* q = (ed*) ((byte*) value + 4);
+        MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
@@ -690,7 +690,7 @@ internal partial class Module1
                 EraseSubtree(e, *((std.eq._Node**) ((byte*) p + 8)));
                 p = *((std.eq._Node**) p);
                 std.ef* value = (std.ef*) ((byte*) _Rootnode + 12);
-                ed* q = (ed*) ((byte*) value + 4);
+                MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
                 IntPtr handle = new IntPtr(*((int*) q));
                 System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) handle;
                 h.Free();
@@ -814,7 +814,7 @@ internal partial class Module1
     unsafe internal static void DestroyValue(std.eq._Node* _Ptr)
     {
         std.ef* value = (std.ef*) ((byte*) _Ptr + 12);
-        ed* q = (ed*) ((byte*) value + 4);
+        MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
@@ -851,7 +851,7 @@ internal partial class Module1
     unsafe internal static void* DeleteNode(std.eq._Node* e, uint i)
     {
         std.ef* value = (std.ef*) ((byte*) e + 12);
-        ed* q = (ed*) ((byte*) value + 4);
+        MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
@@ -866,14 +866,14 @@ internal partial class Module1
     unsafe internal static void DestructNode(std.eq._Node* e)
     {
         std.ef* value = (std.ef*) ((byte*) e + 12);
-        ed* q = (ed*) ((byte*) value + 4);
+        MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
         *((int*) q) = 0;
     }
 
-    unsafe internal static std.ee* InitEntry(std.ee* e, IMasterRegistrationStateListener** _Val1, ed* _Val2)
+    unsafe internal static std.ee* InitEntry(std.ee* e, IMasterRegistrationStateListener** _Val1, MasterListenerRoot* _Val2)
     {
         *((int*) e) = *((int*) _Val1);
         int* q = (int*) ((byte*) e + 4);
@@ -902,7 +902,7 @@ internal partial class Module1
 
     unsafe internal static void FreeEntryRoot(std.fs* e)
     {
-        fr* q = (fr*) ((byte*) e + 4);
+        ListenerRoot* q = (ListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
@@ -911,7 +911,7 @@ internal partial class Module1
 
     unsafe internal static void FreeEntryRoot(std.ft* e)
     {
-        fr* q = (fr*) ((byte*) e + 4);
+        ListenerRoot* q = (ListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Free();
@@ -919,9 +919,9 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static fu* InitDevicesManagerRoot(fu* e)
+    unsafe internal static DevicesManagerRoot* InitDevicesManagerRoot(DevicesManagerRoot* e)
     {
-        fu* r;
+        DevicesManagerRoot* r;
         IntPtr p = (IntPtr) System.Runtime.InteropServices.GCHandle.Alloc(null);
         *((int*) e) = p.ToInt32();
         r = e;
@@ -929,7 +929,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static void FreeDevicesManagerRoot(fu* e)
+    unsafe internal static void FreeDevicesManagerRoot(DevicesManagerRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -938,9 +938,9 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static fu* AssignDevicesManagerRoot(fu* e, Core.INCDevicesManager t)
+    unsafe internal static DevicesManagerRoot* AssignDevicesManagerRoot(DevicesManagerRoot* e, Core.INCDevicesManager t)
     {
-        fu* r;
+        DevicesManagerRoot* r;
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
         h.Target = t;
@@ -948,7 +948,7 @@ internal partial class Module1
         return r;
     }
 
-    unsafe internal static Core.INCDevicesManager GetDevicesManagerRoot(fu* e)
+    unsafe internal static Core.INCDevicesManager GetDevicesManagerRoot(DevicesManagerRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -997,14 +997,14 @@ internal partial class Module1
         return *((int*) ((byte*) e + 4)) != *((int*) ((byte*) _Right + 4));
     }
 
-    unsafe internal static fr* InitListenerRoot(fr* e, DeviceChangeListenerNetPrxy t)
+    unsafe internal static ListenerRoot* InitListenerRoot(ListenerRoot* e, DeviceChangeListenerNetPrxy t)
     {
         IntPtr p = (IntPtr) System.Runtime.InteropServices.GCHandle.Alloc(t);
         *((int*) e) = p.ToInt32();
         return e;
     }
 
-    unsafe internal static fr* InitListenerRoot(fr* e, fr* _Right)
+    unsafe internal static ListenerRoot* InitListenerRoot(ListenerRoot* e, ListenerRoot* _Right)
     {
         IntPtr p = new IntPtr(*((int*) _Right));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -1014,7 +1014,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    unsafe internal static void FreeListenerRoot(fr* e)
+    unsafe internal static void FreeListenerRoot(ListenerRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -1022,7 +1022,7 @@ internal partial class Module1
         *((int*) e) = 0;
     }
 
-    unsafe internal static DeviceChangeListenerNetPrxy GetDeviceListenerRoot(fr* e)
+    unsafe internal static DeviceChangeListenerNetPrxy GetDeviceListenerRoot(ListenerRoot* e)
     {
         IntPtr p = new IntPtr(*((int*) e));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;

@@ -41,7 +41,7 @@ internal partial class Module1 {
 
 	internal unsafe static void FreeListenerPair(std.az* pair)
 	{
-		ay* root = (ay*)((byte*)pair+4);
+		DAVListenerRoot* root = (DAVListenerRoot*)((byte*)pair+4);
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		handle.Free();
@@ -50,7 +50,7 @@ internal partial class Module1 {
 
 	internal unsafe static void FreeListenerValue(std.ba* pair)
 	{
-		ay* root = (ay*)((byte*)pair+4);
+		DAVListenerRoot* root = (DAVListenerRoot*)((byte*)pair+4);
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		handle.Free();
@@ -69,7 +69,7 @@ internal partial class Module1 {
 		return (EllemexConnect.Core.IDAVFileService)handle.Target;
 	}
 
-	internal unsafe static bd* InitFileServiceRoot(bd* root, EllemexConnect.Core.IDAVFileService target)
+	internal unsafe static FileServiceRoot* InitFileServiceRoot(FileServiceRoot* root, EllemexConnect.Core.IDAVFileService target)
 	{
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(target);
 		*(int*)root = (int)pointer.ToPointer();
@@ -77,7 +77,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static void FreeFileServiceRoot(bd* root)
+	internal unsafe static void FreeFileServiceRoot(FileServiceRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -85,14 +85,14 @@ internal partial class Module1 {
 		*(int*)root = 0;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVFileService FileServiceRootTarget(bd* root)
+	internal unsafe static EllemexConnect.Core.IDAVFileService FileServiceRootTarget(FileServiceRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		return (EllemexConnect.Core.IDAVFileService)handle.Target;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVFileService FileServiceRootValue(bd* root)
+	internal unsafe static EllemexConnect.Core.IDAVFileService FileServiceRootValue(FileServiceRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -143,7 +143,7 @@ internal partial class Module1 {
 		return !(sameNode);
 	}
 
-	internal unsafe static ay* InitListenerRoot(ay* root, DAVChangeListenerNetPrxy target)
+	internal unsafe static DAVListenerRoot* InitListenerRoot(DAVListenerRoot* root, DAVChangeListenerNetPrxy target)
 	{
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(target);
 		*(int*)root = (int)pointer.ToPointer();
@@ -151,7 +151,7 @@ internal partial class Module1 {
 	}
 
 	[SpecialName()]
-	internal unsafe static ay* InitListenerRoot(ay* root, ay* other)
+	internal unsafe static DAVListenerRoot* InitListenerRoot(DAVListenerRoot* root, DAVListenerRoot* other)
 	{
 		IntPtr otherPointer = new IntPtr(*(int*)other);
 		GCHandle otherHandle = (GCHandle)otherPointer;
@@ -161,7 +161,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static void FreeListenerRoot(ay* root)
+	internal unsafe static void FreeListenerRoot(DAVListenerRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -169,7 +169,7 @@ internal partial class Module1 {
 		*(int*)root = 0;
 	}
 
-	internal unsafe static DAVChangeListenerNetPrxy ListenerRootTarget(ay* root)
+	internal unsafe static DAVChangeListenerNetPrxy ListenerRootTarget(DAVListenerRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -287,7 +287,7 @@ internal partial class Module1 {
 
 	internal unsafe static void DestroyNodeValue(std.bv* allocator, std.bk._Node* _Ptr)
 	{
-		ay* root = (ay*)((byte*)_Ptr+12+4);
+		DAVListenerRoot* root = (DAVListenerRoot*)((byte*)_Ptr+12+4);
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		handle.Free();
@@ -408,7 +408,7 @@ internal partial class Module1 {
 		((*(int*)entry))=(*(int*)other);
 		System.Runtime.InteropServices.GCHandle otherHandle;
 			IntPtr pointer;
-			ay* root = (ay*)((byte*)entry+4);
+			DAVListenerRoot* root = (DAVListenerRoot*)((byte*)entry+4);
 		otherHandle = System.Runtime.InteropServices.GCHandle.FromIntPtr( new IntPtr((*(int*)((int*)other+1))) );
 		pointer = (IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(otherHandle.Target);
 		*(int*)root = (int)pointer.ToPointer();
@@ -422,10 +422,10 @@ internal partial class Module1 {
 			do{
 				EraseListenerSubtree(map, (std.bk._Node*)*((int*)next+2));
 				next=(*(std.bk._Node**)next);
-					ay* root;
+					DAVListenerRoot* root;
 					IntPtr pointer;
 					System.Runtime.InteropServices.GCHandle handle;
-				root = (ay*)((byte*)_Rootnode+12+4);
+				root = (DAVListenerRoot*)((byte*)_Rootnode+12+4);
 				pointer = new IntPtr(*(int*)root);
 				handle = (System.Runtime.InteropServices.GCHandle)pointer;
 				handle.Free();
@@ -491,7 +491,7 @@ internal partial class Module1 {
 		((*(int*)entry))=(*(int*)_Right);
 		System.Runtime.InteropServices.GCHandle otherHandle;
 			IntPtr pointer;
-			ay* root = (ay*)((byte*)entry+4);
+			DAVListenerRoot* root = (DAVListenerRoot*)((byte*)entry+4);
 		otherHandle = System.Runtime.InteropServices.GCHandle.FromIntPtr( new IntPtr((*(int*)((int*)_Right+1))) );
 		pointer = (IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(otherHandle.Target);
 		*(int*)root = (int)pointer.ToPointer();
@@ -509,7 +509,7 @@ internal partial class Module1 {
 
 	internal unsafe static void FreeNodeValue(std.bk._Node* _Ptr)
 	{
-			ay* root = (ay*)((byte*)_Ptr+12+4);
+			DAVListenerRoot* root = (DAVListenerRoot*)((byte*)_Ptr+12+4);
 			IntPtr pointer = new IntPtr(*(int*)root);
 			GCHandle handle = (GCHandle)pointer;
 		handle.Free();
@@ -543,7 +543,7 @@ internal partial class Module1 {
 
 	internal unsafe static void* DisposeNode(std.bk._Node* node, uint flags)
 	{
-			ay* root = (ay*)((byte*)node+12+4);
+			DAVListenerRoot* root = (DAVListenerRoot*)((byte*)node+12+4);
 			IntPtr pointer = new IntPtr(*(int*)root);
 			GCHandle handle = (GCHandle)pointer;
 		handle.Free();
@@ -556,19 +556,19 @@ internal partial class Module1 {
 
 	internal unsafe static void DestroyNode(std.bk._Node* node)
 	{
-			ay* root = (ay*)((byte*)node+12+4);
+			DAVListenerRoot* root = (DAVListenerRoot*)((byte*)node+12+4);
 			IntPtr pointer = new IntPtr(*(int*)root);
 			GCHandle handle = (GCHandle)pointer;
 		handle.Free();
 		*(int*)root = 0;
 	}
 
-	internal unsafe static std.az* InitListenerPair(std.az* pair, EllemexConnect.IDAVChangeListener** _Val1, ay* _Val2)
+	internal unsafe static std.az* InitListenerPair(std.az* pair, EllemexConnect.IDAVChangeListener** _Val1, DAVListenerRoot* _Val2)
 	{
 		((*(int*)pair))=(*(int*)_Val1);
 		System.Runtime.InteropServices.GCHandle otherHandle;
 			IntPtr pointer;
-			ay* root = (ay*)((byte*)pair+4);
+			DAVListenerRoot* root = (DAVListenerRoot*)((byte*)pair+4);
 		otherHandle = System.Runtime.InteropServices.GCHandle.FromIntPtr( new IntPtr((*(int*)_Val2)) );
 		pointer = (IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(otherHandle.Target);
 		*(int*)root = (int)pointer.ToPointer();
@@ -695,14 +695,14 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static dn* InitPropertyRoot(dn* root)
+	internal unsafe static PropertyRoot* InitPropertyRoot(PropertyRoot* root)
 	{
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
 		*(int*)root = (int)pointer.ToPointer();
 		return root;
 	}
 
-	internal unsafe static dn* InitPropertyRoot(dn* root, EllemexConnect.Core.INCDAVProperty target)
+	internal unsafe static PropertyRoot* InitPropertyRoot(PropertyRoot* root, EllemexConnect.Core.INCDAVProperty target)
 	{
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(target);
 		*(int*)root = (int)pointer.ToPointer();
@@ -710,7 +710,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static void FreePropertyRoot(dn* root)
+	internal unsafe static void FreePropertyRoot(PropertyRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -719,7 +719,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static dn* AssignPropertyRoot(dn* root, EllemexConnect.Core.INCDAVProperty target)
+	internal unsafe static PropertyRoot* AssignPropertyRoot(PropertyRoot* root, EllemexConnect.Core.INCDAVProperty target)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -727,14 +727,14 @@ internal partial class Module1 {
 		return root;
 	}
 
-	internal unsafe static EllemexConnect.Core.INCDAVProperty PropertyRootTarget(dn* root)
+	internal unsafe static EllemexConnect.Core.INCDAVProperty PropertyRootTarget(PropertyRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		return (EllemexConnect.Core.INCDAVProperty)handle.Target;
 	}
 
-	internal unsafe static dr* InitResourceRoot(dr* root, EllemexConnect.Core.IDAVResource target)
+	internal unsafe static ResourceRoot* InitResourceRoot(ResourceRoot* root, EllemexConnect.Core.IDAVResource target)
 	{
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(target);
 		*(int*)root = (int)pointer.ToPointer();
@@ -742,7 +742,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static void FreeResourceRoot(dr* root)
+	internal unsafe static void FreeResourceRoot(ResourceRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -750,14 +750,14 @@ internal partial class Module1 {
 		*(int*)root = 0;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVResource ResourceRootTarget(dr* root)
+	internal unsafe static EllemexConnect.Core.IDAVResource ResourceRootTarget(ResourceRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		return (EllemexConnect.Core.IDAVResource)handle.Target;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVResource ResourceRootValue(dr* root)
+	internal unsafe static EllemexConnect.Core.IDAVResource ResourceRootValue(ResourceRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -780,7 +780,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static du* InitInStreamRoot(du* root)
+	internal unsafe static InStreamRoot* InitInStreamRoot(InStreamRoot* root)
 	{
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
 		*(int*)root = (int)pointer.ToPointer();
@@ -788,7 +788,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static void FreeInStreamRoot(du* root)
+	internal unsafe static void FreeInStreamRoot(InStreamRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -797,7 +797,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static du* AssignInStreamRoot(du* root, EllemexConnect.Core.IDAVResourceInStream target)
+	internal unsafe static InStreamRoot* AssignInStreamRoot(InStreamRoot* root, EllemexConnect.Core.IDAVResourceInStream target)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -805,14 +805,14 @@ internal partial class Module1 {
 		return root;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVResourceInStream InStreamRootTarget(du* root)
+	internal unsafe static EllemexConnect.Core.IDAVResourceInStream InStreamRootTarget(InStreamRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		return (EllemexConnect.Core.IDAVResourceInStream)handle.Target;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVResourceInStream InStreamRootValue(du* root)
+	internal unsafe static EllemexConnect.Core.IDAVResourceInStream InStreamRootValue(InStreamRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -820,7 +820,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static dx* InitOutStreamRoot(dx* root)
+	internal unsafe static OutStreamRoot* InitOutStreamRoot(OutStreamRoot* root)
 	{
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
 		*(int*)root = (int)pointer.ToPointer();
@@ -828,7 +828,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static void FreeOutStreamRoot(dx* root)
+	internal unsafe static void FreeOutStreamRoot(OutStreamRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -837,7 +837,7 @@ internal partial class Module1 {
 	}
 
 	[DebuggerStepThrough()]
-	internal unsafe static dx* AssignOutStreamRoot(dx* root, EllemexConnect.Core.IDAVResourceOutStream target)
+	internal unsafe static OutStreamRoot* AssignOutStreamRoot(OutStreamRoot* root, EllemexConnect.Core.IDAVResourceOutStream target)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
@@ -845,14 +845,14 @@ internal partial class Module1 {
 		return root;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVResourceOutStream OutStreamRootTarget(dx* root)
+	internal unsafe static EllemexConnect.Core.IDAVResourceOutStream OutStreamRootTarget(OutStreamRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;
 		return (EllemexConnect.Core.IDAVResourceOutStream)handle.Target;
 	}
 
-	internal unsafe static EllemexConnect.Core.IDAVResourceOutStream OutStreamRootValue(dx* root)
+	internal unsafe static EllemexConnect.Core.IDAVResourceOutStream OutStreamRootValue(OutStreamRoot* root)
 	{
 		IntPtr pointer = new IntPtr(*(int*)root);
 		GCHandle handle = (GCHandle)pointer;

@@ -452,7 +452,7 @@ internal partial class Module1
 		return e;
 	}
 
-	internal unsafe static l* ConstructListenerRoot(l* e, Core.IDAVChangeListener t)
+	internal unsafe static CoreDAVListenerRoot* ConstructListenerRoot(CoreDAVListenerRoot* e, Core.IDAVChangeListener t)
 	{
 		IntPtr value = (IntPtr)GCHandle.Alloc(t);
 		*(int*)(void*)e = (int)value.ToPointer();
@@ -460,7 +460,7 @@ internal partial class Module1
 	}
 
 	[System.Diagnostics.DebuggerStepThrough]
-	internal unsafe static void DestroyListenerRoot(l* e)
+	internal unsafe static void DestroyListenerRoot(CoreDAVListenerRoot* e)
 	{
 		IntPtr intPtr = new IntPtr((void*)(*(int*)(void*)e));
 		GCHandle gCHandle = (GCHandle)intPtr;
@@ -468,7 +468,7 @@ internal partial class Module1
 		*(int*)(void*)e = 0;
 	}
 
-	internal unsafe static Core.IDAVChangeListener GetListener(l* e)
+	internal unsafe static Core.IDAVChangeListener GetListener(CoreDAVListenerRoot* e)
 	{
 		IntPtr intPtr = new IntPtr((void*)(*(int*)(void*)e));
 		GCHandle gCHandle = (GCHandle)intPtr;

@@ -37,7 +37,7 @@ internal partial class Module1
     unsafe internal static InfoServiceCppPrxy* ConstructInfoServiceProxy(InfoServiceCppPrxy* e, NCString* deviceid, INCCore* core)
     {
         ZeroProxy(e, 8);
-        dz* root = InitInfoServiceRoot((dz*) ((byte*) e + 4));
+        InfoServiceRoot* root = InitInfoServiceRoot((InfoServiceRoot*) ((byte*) e + 4));
         AssignInfoServiceRoot(root, Core.NCInfoServiceFactory.CreateInfoServiceClient(new string(GetNCStringBuffer(deviceid)), GetCore((NCCoreCppPrxy*) core)));
         return e;
     }
@@ -45,7 +45,7 @@ internal partial class Module1
     unsafe internal static NCCoreCppPrxy* ConstructCoreProxy(NCCoreCppPrxy* e, StartupParams* @params)
     {
         ZeroProxy(e, 132);
-        AssignCoreRoot(InitCoreRoot((ej*) ((byte*) e + 4)), Core.NCCoreFactory.CreateNCCore());
+        AssignCoreRoot(InitCoreRoot((CoreRoot*) ((byte*) e + 4)), Core.NCCoreFactory.CreateNCCore());
         for (int offset = 0; offset < 112; offset += 4)
         {
             *((int*) ((byte*) GetStartupParams(e) + offset)) = *((int*) ((byte*) @params + offset));
@@ -59,7 +59,7 @@ internal partial class Module1
     unsafe internal static NCDevicesManagerCppPrxy* ConstructDevicesManagerProxy(NCDevicesManagerCppPrxy* e, Core.INCDevicesManager t)
     {
         ZeroProxy(e, 44);
-        AssignDevicesManagerRoot(InitDevicesManagerRoot((fu*) ((byte*) e + 4)), t);
+        AssignDevicesManagerRoot(InitDevicesManagerRoot((DevicesManagerRoot*) ((byte*) e + 4)), t);
         return e;
     }
 

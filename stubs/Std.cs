@@ -89,18 +89,17 @@ namespace std {
     internal struct n { }
 }
 
-internal struct dz { }
-internal struct ej { }
-internal struct ed { }
-internal struct fr { }
-internal struct fu { }
-internal struct bd { }
-internal struct ay { }
-internal struct dn { }
-internal struct dr { }
-internal struct du { }
-internal struct dx { }
-internal struct l { }
+internal struct InfoServiceRoot { }
+internal struct CoreRoot { }
+internal struct MasterListenerRoot { }
+internal struct DevicesManagerRoot { }
+internal struct FileServiceRoot { }
+internal struct DAVListenerRoot { }
+internal struct PropertyRoot { }
+internal struct ResourceRoot { }
+internal struct InStreamRoot { }
+internal struct OutStreamRoot { }
+internal struct CoreDAVListenerRoot { }
 internal struct NotifierRoot { }
 internal struct ServiceRoot { }
 internal struct StreamRoot { }

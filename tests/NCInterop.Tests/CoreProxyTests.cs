@@ -31,7 +31,7 @@ public unsafe class CoreProxyTests
 
         INCDevicesManager* manager = Module1.GetDevicesManager(core);
         Assert.Equal((IntPtr) manager, (IntPtr) Module1.GetDevicesManager(core));
-        Assert.Same(managed.GetDevicesManager(), Module1.GetDevicesManagerRoot((fu*) ((byte*) manager + 4)));
+        Assert.Same(managed.GetDevicesManager(), Module1.GetDevicesManagerRoot((DevicesManagerRoot*) ((byte*) manager + 4)));
         INCNotifier* notifier = Module1.GetNotifier(core);
         Assert.Equal((IntPtr) notifier, (IntPtr) Module1.GetNotifier(core));
         Assert.Same(managed.GetNotifier(), Module1.GetNotifier((NotifierRoot*) ((byte*) notifier + 4)));
@@ -47,10 +47,10 @@ public unsafe class CoreProxyTests
     public void CoreWithoutManagerOrNotifierGivesNullAndReleasesTheMutex()
     {
         NCCoreCppPrxy* core = CreateCore(Native.Alloc(112));
-        Module1.AssignCoreRoot((ej*) ((byte*) core + 4), new EmptyCore());
+        Module1.AssignCoreRoot((CoreRoot*) ((byte*) core + 4), new EmptyCore());
         Assert.True(Module1.GetDevicesManager(core) == null);
         Assert.True(Module1.GetNotifier(core) == null);
-        Module1.AssignCoreRoot((ej*) ((byte*) core + 4), new Core.NCCore());
+        Module1.AssignCoreRoot((CoreRoot*) ((byte*) core + 4), new Core.NCCore());
         bool found = false;
         Thread other = new Thread(() => found = Module1.GetNotifier(core) != null) { IsBackground = true };
         other.Start();
@@ -69,7 +69,7 @@ public unsafe class CoreProxyTests
             Module1.ConstructNCString(deviceid, chars);
         }
         InfoServiceCppPrxy* client = (InfoServiceCppPrxy*) Module1.CreateInfoServiceClient(deviceid, (INCCore*) core);
-        Core.NCInfoServiceClient managed = (Core.NCInfoServiceClient) Module1.GetInfoServiceRoot((dz*) ((byte*) client + 4));
+        Core.NCInfoServiceClient managed = (Core.NCInfoServiceClient) Module1.GetInfoServiceRoot((InfoServiceRoot*) ((byte*) client + 4));
         Assert.Equal("dev-7", managed.DeviceId);
         Assert.Same(Module1.GetCore(core), managed.Core);
     }

@@ -9,7 +9,7 @@ public unsafe class RecordTests
     [Fact]
     public void RootKeepsReplacesAndReleasesItsObject()
     {
-        dz* root = (dz*) Native.Alloc(4);
+        InfoServiceRoot* root = (InfoServiceRoot*) Native.Alloc(4);
         Core.INCInfoService first = new Core.NCInfoServiceClient("first", null);
         Core.INCInfoService second = new Core.NCInfoServiceClient("second", null);
         Module1.InitInfoServiceRoot(root, first);
@@ -57,12 +57,12 @@ public unsafe class RecordTests
     public void DavProxiesHandOnTheirManagedPropertyAndFileService()
     {
         byte* property = Native.Alloc(8);
-        Module1.InitPropertyRoot((dn*) (property + 4), new Property());
+        Module1.InitPropertyRoot((PropertyRoot*) (property + 4), new Property());
         Assert.Equal(DAVPropertyTypes.ELockHandle, Module1.GetPropertyType((DAVPropertyCppPrxy*) property));
 
         byte* service = Native.Alloc(8);
         FileService files = new FileService();
-        Module1.InitFileServiceRoot((bd*) (service + 4), files);
+        Module1.InitFileServiceRoot((FileServiceRoot*) (service + 4), files);
         Assert.Same(files, Module1.GetFileService((DAVFileServiceCppPrxy*) service));
     }
 
