@@ -129,17 +129,17 @@ internal partial class Module1
         return (Core.INCInfoService) h.Target;
     }
 
-    unsafe internal static int AddServiceRef(o* e)
+    unsafe internal static int AddServiceRef(ServiceRecord* e)
     {
         return InterlockedIncrement((int*) ((byte*) e + 4));
     }
 
-    unsafe internal static ServiceSpec* GetServiceSpec(o* e)
+    unsafe internal static ServiceSpec* GetServiceSpec(ServiceRecord* e)
     {
         return (ServiceSpec*) *((int*) ((byte*) e + 12));
     }
 
-    unsafe internal static int GetServiceState(o* e)
+    unsafe internal static int GetServiceState(ServiceRecord* e)
     {
         return *((int*) ((byte*) e + 8));
     }
@@ -962,17 +962,17 @@ internal partial class Module1
         return i;
     }
 
-    unsafe internal static int AddDeviceRef(fx* e)
+    unsafe internal static int AddDeviceRef(DeviceRecord* e)
     {
         return InterlockedIncrement((int*) ((byte*) e + 4));
     }
 
-    unsafe internal static DeviceSpec* GetDeviceSpec(fx* e)
+    unsafe internal static DeviceSpec* GetDeviceSpec(DeviceRecord* e)
     {
         return (DeviceSpec*) *((int*) ((byte*) e + 12));
     }
 
-    unsafe internal static int GetDeviceState(fx* e)
+    unsafe internal static int GetDeviceState(DeviceRecord* e)
     {
         return *((int*) ((byte*) e + 8));
     }

@@ -106,17 +106,17 @@ internal partial class Module1 {
 		return iterator;
 	}
 
-	internal unsafe static int AddPropertyArrayRef(EllemexConnect.bf* array)
+	internal unsafe static int AddPropertyArrayRef(EllemexConnect.PropertyArray* array)
 	{
 		return InterlockedIncrement((int*)array+1);
 	}
 
-	internal unsafe static EllemexConnect.IDAVProperty** PropertyArrayItems(EllemexConnect.bf* array)
+	internal unsafe static EllemexConnect.IDAVProperty** PropertyArrayItems(EllemexConnect.PropertyArray* array)
 	{
 		return (EllemexConnect.IDAVProperty**)*((int*)array+3);
 	}
 
-	internal unsafe static int PropertyArrayCount(EllemexConnect.bf* array)
+	internal unsafe static int PropertyArrayCount(EllemexConnect.PropertyArray* array)
 	{
 		return *((int*)array+2);
 	}
@@ -764,17 +764,17 @@ internal partial class Module1 {
 		return (EllemexConnect.Core.IDAVResource)handle.Target;
 	}
 
-	internal unsafe static int AddResourceArrayRef(EllemexConnect.ds* array)
+	internal unsafe static int AddResourceArrayRef(EllemexConnect.ResourceArray* array)
 	{
 		return InterlockedIncrement((int*)array+1);
 	}
 
-	internal unsafe static EllemexConnect.IDAVResource** ResourceArrayItems(EllemexConnect.ds* array)
+	internal unsafe static EllemexConnect.IDAVResource** ResourceArrayItems(EllemexConnect.ResourceArray* array)
 	{
 		return (EllemexConnect.IDAVResource**)*((int*)array+3);
 	}
 
-	internal unsafe static int ResourceArrayCount(EllemexConnect.ds* array)
+	internal unsafe static int ResourceArrayCount(EllemexConnect.ResourceArray* array)
 	{
 		return *((int*)array+2);
 	}

@@ -40,10 +40,10 @@ namespace EllemexConnect {
     internal struct IDAVProperty { }
     internal struct IDAVResource { }
     internal struct IDAVResourceInStream { }
-    internal struct bf { }
-    internal struct ds { }
-    internal struct o { }
-    internal struct fx { }
+    internal struct PropertyArray { }
+    internal struct ResourceArray { }
+    internal struct ServiceRecord { }
+    internal struct DeviceRecord { }
     internal struct SubscriptionRecord { }
 }
 

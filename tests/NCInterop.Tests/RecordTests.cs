@@ -27,23 +27,23 @@ public unsafe class RecordTests
         byte* record = Native.Alloc(16);
         *(int*) (record + 8) = 3;
         *(int*) (record + 12) = 0x5000;
-        Assert.Equal(1, Module1.AddServiceRef((o*) record));
-        Assert.Equal(2, Module1.AddDeviceRef((fx*) record));
+        Assert.Equal(1, Module1.AddServiceRef((ServiceRecord*) record));
+        Assert.Equal(2, Module1.AddDeviceRef((DeviceRecord*) record));
         Assert.Equal(3, Module1.AddRef((SubscriptionRecord*) record));
-        Assert.Equal(4, Module1.AddPropertyArrayRef((bf*) record));
-        Assert.Equal(5, Module1.AddResourceArrayRef((ds*) record));
+        Assert.Equal(4, Module1.AddPropertyArrayRef((PropertyArray*) record));
+        Assert.Equal(5, Module1.AddResourceArrayRef((ResourceArray*) record));
         Assert.Equal(6u, Module1.AddRef((IStreamCppPrxy*) (record - 4))); // a stream proxy counts at +8
 
-        Assert.Equal(3, Module1.GetServiceState((o*) record));
-        Assert.Equal(3, Module1.GetDeviceState((fx*) record));
+        Assert.Equal(3, Module1.GetServiceState((ServiceRecord*) record));
+        Assert.Equal(3, Module1.GetDeviceState((DeviceRecord*) record));
         Assert.Equal(3, Module1.GetCookie((SubscriptionRecord*) record));
-        Assert.Equal(3, Module1.PropertyArrayCount((bf*) record));
-        Assert.Equal(3, Module1.ResourceArrayCount((ds*) record));
-        Assert.Equal(0x5000, (int) Module1.GetServiceSpec((o*) record));
-        Assert.Equal(0x5000, (int) Module1.GetDeviceSpec((fx*) record));
+        Assert.Equal(3, Module1.PropertyArrayCount((PropertyArray*) record));
+        Assert.Equal(3, Module1.ResourceArrayCount((ResourceArray*) record));
+        Assert.Equal(0x5000, (int) Module1.GetServiceSpec((ServiceRecord*) record));
+        Assert.Equal(0x5000, (int) Module1.GetDeviceSpec((DeviceRecord*) record));
         Assert.Equal(0x5000, (int) Module1.GetSubscriptionData((SubscriptionRecord*) record));
-        Assert.Equal(0x5000, (int) Module1.PropertyArrayItems((bf*) record));
-        Assert.Equal(0x5000, (int) Module1.ResourceArrayItems((ds*) record));
+        Assert.Equal(0x5000, (int) Module1.PropertyArrayItems((PropertyArray*) record));
+        Assert.Equal(0x5000, (int) Module1.ResourceArrayItems((ResourceArray*) record));
     }
 
     private class FileService : Core.IDAVFileService { }
