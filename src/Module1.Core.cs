@@ -387,7 +387,7 @@ internal partial class Module1
         return (Core.INCCore) h.Target;
     }
 
-    unsafe internal static std.ea.iterator* MapEnd(std.ea* e, std.ea.iterator* i)
+    unsafe internal static std.MasterListenerMap.iterator* MapEnd(std.MasterListenerMap* e, std.MasterListenerMap.iterator* i)
     {
         *((int*) ((byte*) i + 4)) = *((int*) ((byte*) e + 24));
         *((int*) i) = *((int*) e);
@@ -418,7 +418,7 @@ internal partial class Module1
         return rtnval;
     }
 
-    unsafe internal static bool IteratorsEqual(std.ea.const_iterator* e, std.ea.const_iterator* _Right)
+    unsafe internal static bool IteratorsEqual(std.MasterListenerMap.const_iterator* e, std.MasterListenerMap.const_iterator* _Right)
     {
         int owner = *((int*) e);
         if (owner == 0 || owner != *((int*) _Right))
@@ -428,7 +428,7 @@ internal partial class Module1
         return *((int*) ((byte*) e + 4)) == *((int*) ((byte*) _Right + 4));
     }
 
-    unsafe internal static bool IteratorsDiffer(std.ea.const_iterator* e, std.ea.const_iterator* _Right)
+    unsafe internal static bool IteratorsDiffer(std.MasterListenerMap.const_iterator* e, std.MasterListenerMap.const_iterator* _Right)
     {
         int owner = *((int*) e);
         if (owner == 0 || owner != *((int*) _Right))
@@ -520,7 +520,7 @@ internal partial class Module1
         return (std.eq._Node**) ((byte*) _Pnode + 8);
     }
 
-    unsafe internal static std.ea.iterator* FindListener(std.ea* e, std.ea.iterator* i, IMasterRegistrationStateListener** _Keyval)
+    unsafe internal static std.MasterListenerMap.iterator* FindListener(std.MasterListenerMap* e, std.MasterListenerMap.iterator* i, IMasterRegistrationStateListener** _Keyval)
     {
         std.eq._Node* node = FindLowerBound(e, _Keyval);
         *((int*) i) = 0;
@@ -533,19 +533,19 @@ internal partial class Module1
         return i;
     }
 
-    unsafe internal static std.eq._Node** LeftMost(std.ea* e)
+    unsafe internal static std.eq._Node** LeftMost(std.MasterListenerMap* e)
     {
         std.eq._Node** rtnptr = (std.eq._Node**) *((int*) ((byte*) e + 24));
         return rtnptr;
     }
 
-    unsafe internal static std.eq._Node** RightMost(std.ea* e)
+    unsafe internal static std.eq._Node** RightMost(std.MasterListenerMap* e)
     {
         std.eq._Node** rtnptr = (std.eq._Node**) (*((int*) ((byte*) e + 24)) + 8);
         return rtnptr;
     }
 
-    unsafe internal static std.eq._Node** Root(std.ea* e)
+    unsafe internal static std.eq._Node** Root(std.MasterListenerMap* e)
     {
         std.eq._Node** rtnptr = (std.eq._Node**) (*((int*) ((byte*) e + 24)) + 4);
         return rtnptr;
@@ -586,7 +586,7 @@ internal partial class Module1
         *((int*) q) = 0;
     }
 
-    unsafe internal static std.ea.iterator* InitIterator(std.ea.iterator* e, std.eq._Node* _Pnode, std.ea* _Plist)
+    unsafe internal static std.MasterListenerMap.iterator* InitIterator(std.MasterListenerMap.iterator* e, std.eq._Node* _Pnode, std.MasterListenerMap* _Plist)
     {
         *((int*) e) = 0;
         *((int*) ((byte*) e + 4)) = (int) _Pnode;
@@ -598,19 +598,19 @@ internal partial class Module1
         return e;
     }
 
-    unsafe internal static std.ea.iterator* Increment(std.ea.iterator* e)
+    unsafe internal static std.MasterListenerMap.iterator* Increment(std.MasterListenerMap.iterator* e)
     {
-        MoveNext((std.ea.const_iterator*) e);
+        MoveNext((std.MasterListenerMap.const_iterator*) e);
         return e;
     }
 
-    unsafe internal static std.ea.const_iterator* Decrement(std.ea.const_iterator* e)
+    unsafe internal static std.MasterListenerMap.const_iterator* Decrement(std.MasterListenerMap.const_iterator* e)
     {
         MovePrevious(e);
         return e;
     }
 
-    unsafe internal static std.eq._Node* NodeOf(std.ea.const_iterator* e)
+    unsafe internal static std.eq._Node* NodeOf(std.MasterListenerMap.const_iterator* e)
     {
         return (std.eq._Node*) *((int*) ((byte*) e + 4));
     }
@@ -620,7 +620,7 @@ internal partial class Module1
         return (std.ef*) ((byte*) _Pnode + 12);
     }
 
-    unsafe internal static uint MaxSize(std.ea* e)
+    unsafe internal static uint MaxSize(std.MasterListenerMap* e)
     {
         return 536870911u;
     }
@@ -634,7 +634,7 @@ internal partial class Module1
     {
     }
 
-    unsafe internal static std.ea.const_iterator* InitIterator(std.ea.const_iterator* e, std.eq._Node* _Pnode, std.ea* _Plist)
+    unsafe internal static std.MasterListenerMap.const_iterator* InitIterator(std.MasterListenerMap.const_iterator* e, std.eq._Node* _Pnode, std.MasterListenerMap* _Plist)
     {
         *((int*) e) = 0;
         *((int*) ((byte*) e + 4)) = (int) _Pnode;
@@ -646,7 +646,7 @@ internal partial class Module1
         return e;
     }
 
-    unsafe internal static std.ea.const_iterator* Increment(std.ea.const_iterator* e)
+    unsafe internal static std.MasterListenerMap.const_iterator* Increment(std.MasterListenerMap.const_iterator* e)
     {
         MoveNext(e);
         return e;
@@ -680,7 +680,7 @@ internal partial class Module1
         return e;
     }
 
-    unsafe internal static void EraseSubtree(std.ea* e, std.eq._Node* _Rootnode)
+    unsafe internal static void EraseSubtree(std.MasterListenerMap* e, std.eq._Node* _Rootnode)
     {
         std.eq._Node* p = _Rootnode;
         if (*((sbyte*) ((byte*) _Rootnode + 21)) == 0)
@@ -955,7 +955,7 @@ internal partial class Module1
         return (Core.INCDevicesManager) h.Target;
     }
 
-    unsafe internal static std.fn.iterator* MapEnd(std.fn* e, std.fn.iterator* i)
+    unsafe internal static std.ListenerMap.iterator* MapEnd(std.ListenerMap* e, std.ListenerMap.iterator* i)
     {
         *((int*) ((byte*) i + 4)) = *((int*) ((byte*) e + 24));
         *((int*) i) = *((int*) e);
@@ -977,7 +977,7 @@ internal partial class Module1
         return *((int*) ((byte*) e + 8));
     }
 
-    unsafe internal static bool IteratorsEqual(std.fn.const_iterator* e, std.fn.const_iterator* _Right)
+    unsafe internal static bool IteratorsEqual(std.ListenerMap.const_iterator* e, std.ListenerMap.const_iterator* _Right)
     {
         int owner = *((int*) e);
         if (owner == 0 || owner != *((int*) _Right))
@@ -987,7 +987,7 @@ internal partial class Module1
         return *((int*) ((byte*) e + 4)) == *((int*) ((byte*) _Right + 4));
     }
 
-    unsafe internal static bool IteratorsDiffer(std.fn.const_iterator* e, std.fn.const_iterator* _Right)
+    unsafe internal static bool IteratorsDiffer(std.ListenerMap.const_iterator* e, std.ListenerMap.const_iterator* _Right)
     {
         int owner = *((int*) e);
         if (owner == 0 || owner != *((int*) _Right))

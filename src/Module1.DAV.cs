@@ -99,7 +99,7 @@ internal partial class Module1 {
 		return (EllemexConnect.Core.IDAVFileService)handle.Target;
 	}
 
-	internal unsafe static std.ar.iterator* ListenerMapEnd(std.ar* map, std.ar.iterator* iterator)
+	internal unsafe static std.DAVListenerMap.iterator* ListenerMapEnd(std.DAVListenerMap* map, std.DAVListenerMap.iterator* iterator)
 	{
 		((*(int*)((int*)iterator+1)))=(*(int*)((int*)map+6));
 		((*(int*)iterator))=(*(int*)map);
@@ -122,7 +122,7 @@ internal partial class Module1 {
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ListenerIteratorNotEqual(std.ar.const_iterator* iterator, std.ar.const_iterator* _Right)
+	internal unsafe static bool ListenerIteratorNotEqual(std.DAVListenerMap.const_iterator* iterator, std.DAVListenerMap.const_iterator* _Right)
 	{
 			uint container = (uint)(*(int*)iterator);
 			int hasContainer;
@@ -226,7 +226,7 @@ internal partial class Module1 {
 		return (std.bk._Node**)((byte*)_Pnode+8);
 	}
 
-	internal unsafe static std.ar.iterator* ListenerLowerBound(std.ar* map, std.ar.iterator* iterator, EllemexConnect.IDAVChangeListener** _Keyval)
+	internal unsafe static std.DAVListenerMap.iterator* ListenerLowerBound(std.DAVListenerMap* map, std.DAVListenerMap.iterator* iterator, EllemexConnect.IDAVChangeListener** _Keyval)
 	{
 			std.bk._Node* node = FindLowerBound(map, _Keyval);
 		((*(int*)iterator))=0;
@@ -238,17 +238,17 @@ internal partial class Module1 {
 		return iterator;
 	}
 
-	internal unsafe static std.bk._Node** ListenerMapLeftmost(std.ar* map)
+	internal unsafe static std.bk._Node** ListenerMapLeftmost(std.DAVListenerMap* map)
 	{
 		return (std.bk._Node**)*((int*)map+6);
 	}
 
-	internal unsafe static std.bk._Node** ListenerMapRightmost(std.ar* map)
+	internal unsafe static std.bk._Node** ListenerMapRightmost(std.DAVListenerMap* map)
 	{
 		return (std.bk._Node**)(*((int*)map+6)+8);
 	}
 
-	internal unsafe static std.bk._Node** ListenerMapRoot(std.ar* map)
+	internal unsafe static std.bk._Node** ListenerMapRoot(std.DAVListenerMap* map)
 	{
 		return (std.bk._Node**)(*((int*)map+6)+4);
 	}
@@ -294,7 +294,7 @@ internal partial class Module1 {
 		*(int*)root = 0;
 	}
 
-	internal unsafe static std.ar.iterator* InitListenerIterator(std.ar.iterator* iterator, std.bk._Node* _Pnode, std.ar* _Plist)
+	internal unsafe static std.DAVListenerMap.iterator* InitListenerIterator(std.DAVListenerMap.iterator* iterator, std.bk._Node* _Pnode, std.DAVListenerMap* _Plist)
 	{
 		((*(int*)iterator))=0;
 		((*(int*)((int*)iterator+1)))=(int)_Pnode;
@@ -305,20 +305,20 @@ internal partial class Module1 {
 		return iterator;
 	}
 
-	internal unsafe static std.ar.iterator* AdvanceListenerIterator(std.ar.iterator* iterator)
+	internal unsafe static std.DAVListenerMap.iterator* AdvanceListenerIterator(std.DAVListenerMap.iterator* iterator)
 	{
-		MoveNext((std.ar.const_iterator*)iterator);
+		MoveNext((std.DAVListenerMap.const_iterator*)iterator);
 		return iterator;
 	}
 
-	internal unsafe static std.ar.const_iterator* RetreatListenerConstIterator(std.ar.const_iterator* iterator)
+	internal unsafe static std.DAVListenerMap.const_iterator* RetreatListenerConstIterator(std.DAVListenerMap.const_iterator* iterator)
 	{
 		MovePrevious(iterator);
 		return iterator;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ListenerIteratorEqual(std.ar.const_iterator* iterator, std.ar.const_iterator* _Right)
+	internal unsafe static bool ListenerIteratorEqual(std.DAVListenerMap.const_iterator* iterator, std.DAVListenerMap.const_iterator* _Right)
 	{
 			uint container = (uint)(*(int*)iterator);
 			int hasContainer;
@@ -339,7 +339,7 @@ internal partial class Module1 {
 		return sameNode;
 	}
 
-	internal unsafe static std.bk._Node* IteratorNode(std.ar.const_iterator* iterator)
+	internal unsafe static std.bk._Node* IteratorNode(std.DAVListenerMap.const_iterator* iterator)
 	{
 		return (std.bk._Node*)*((int*)iterator+1);
 	}
@@ -349,7 +349,7 @@ internal partial class Module1 {
 		return (std.ba*)((byte*)_Pnode+12);
 	}
 
-	internal unsafe static uint ListenerMapMaxSize(std.ar* map)
+	internal unsafe static uint ListenerMapMaxSize(std.DAVListenerMap* map)
 	{
 		return 536870911;
 	}
@@ -368,7 +368,7 @@ internal partial class Module1 {
 	internal unsafe static void DestroyNodePointer(std.cc* allocator, std.bk._Node** _Ptr)
 	{}
 
-	internal unsafe static std.ar.const_iterator* InitListenerConstIterator(std.ar.const_iterator* iterator, std.bk._Node* _Pnode, std.ar* _Plist)
+	internal unsafe static std.DAVListenerMap.const_iterator* InitListenerConstIterator(std.DAVListenerMap.const_iterator* iterator, std.bk._Node* _Pnode, std.DAVListenerMap* _Plist)
 	{
 		((*(int*)iterator))=0;
 		((*(int*)((int*)iterator+1)))=(int)_Pnode;
@@ -379,7 +379,7 @@ internal partial class Module1 {
 		return iterator;
 	}
 
-	internal unsafe static std.ar.const_iterator* AdvanceListenerConstIterator(std.ar.const_iterator* iterator)
+	internal unsafe static std.DAVListenerMap.const_iterator* AdvanceListenerConstIterator(std.DAVListenerMap.const_iterator* iterator)
 	{
 		MoveNext(iterator);
 		return iterator;
@@ -415,7 +415,7 @@ internal partial class Module1 {
 		return entry;
 	}
 
-	internal unsafe static void EraseListenerSubtree(std.ar* map, std.bk._Node* _Rootnode)
+	internal unsafe static void EraseListenerSubtree(std.DAVListenerMap* map, std.bk._Node* _Rootnode)
 	{
 			std.bk._Node* next = _Rootnode;
 		if ((*(sbyte*)((sbyte*)_Rootnode+21)==0)) {

@@ -9,13 +9,12 @@ using ListenerNode = std.ListenerTreeValue._Node;
 namespace std {
     internal struct CallbackMap { internal struct iterator { } internal struct const_iterator { } }
     internal struct CallbackTree { internal struct iterator { } internal struct const_iterator { } }
+    internal struct DAVListenerMap { internal struct iterator { } internal struct const_iterator { } }
     internal struct ListenerMap { internal struct iterator { } internal struct const_iterator { } }
+    internal struct MasterListenerMap { internal struct iterator { } internal struct const_iterator { } }
     internal struct NotifierMap { internal struct iterator { } internal struct const_iterator { } }
     internal struct SubscriberMap { internal struct iterator { } internal struct const_iterator { } }
     internal struct SubscriberTree { internal struct iterator { } internal struct const_iterator { } }
-    internal struct ar { internal struct iterator { } internal struct const_iterator { } }
-    internal struct ea { internal struct iterator { } internal struct const_iterator { } }
-    internal struct fn { internal struct iterator { } internal struct const_iterator { } }
     internal struct ListenerTreeValue { internal struct _Node { } }
     internal struct bk { internal struct _Node { } }
     internal struct eq { internal struct _Node { } }
@@ -159,23 +158,23 @@ internal partial class Module1 {
         }
         *(ListenerNode**)((byte*)e + 4) = node;
     }
-    // The master-registration (ea) and DAV (ar) listener maps have the same layout.
-    internal static unsafe std.eq._Node* FindLowerBound(std.ea* e, IMasterRegistrationStateListener** _Keyval) {
+    // The master-registration and DAV listener maps have the same layout.
+    internal static unsafe std.eq._Node* FindLowerBound(std.MasterListenerMap* e, IMasterRegistrationStateListener** _Keyval) {
         return (std.eq._Node*)FindLowerBound((std.ListenerMap*)e, (IDeviceChangeListener**)_Keyval);
     }
-    internal static unsafe void MoveNext(std.ea.const_iterator* e) {
+    internal static unsafe void MoveNext(std.MasterListenerMap.const_iterator* e) {
         MoveNext((std.ListenerMap.const_iterator*)e);
     }
-    internal static unsafe void MovePrevious(std.ea.const_iterator* e) {
+    internal static unsafe void MovePrevious(std.MasterListenerMap.const_iterator* e) {
         MovePrevious((std.ListenerMap.const_iterator*)e);
     }
-    internal static unsafe std.bk._Node* FindLowerBound(std.ar* e, IDAVChangeListener** _Keyval) {
+    internal static unsafe std.bk._Node* FindLowerBound(std.DAVListenerMap* e, IDAVChangeListener** _Keyval) {
         return (std.bk._Node*)FindLowerBound((std.ListenerMap*)e, (IDeviceChangeListener**)_Keyval);
     }
-    internal static unsafe void MoveNext(std.ar.const_iterator* e) {
+    internal static unsafe void MoveNext(std.DAVListenerMap.const_iterator* e) {
         MoveNext((std.ListenerMap.const_iterator*)e);
     }
-    internal static unsafe void MovePrevious(std.ar.const_iterator* e) {
+    internal static unsafe void MovePrevious(std.DAVListenerMap.const_iterator* e) {
         MovePrevious((std.ListenerMap.const_iterator*)e);
     }
     // _Tree::operator= of the callback set (value: 8-byte key, CallbackRoot at +8; colour at +24) and of

@@ -66,29 +66,29 @@ public unsafe class ListenerMapTests
     {
         byte* map = Map(new object[] { 1, 2, 3, 4 });
         uint key = 0x1800u;
-        std.ea.iterator* registration = (std.ea.iterator*) Native.Alloc(8);
-        std.ea.iterator* end = Module1.MapEnd((std.ea*) map, (std.ea.iterator*) Native.Alloc(8));
-        Module1.FindListener((std.ea*) map, registration, (IMasterRegistrationStateListener**) &key);
+        std.MasterListenerMap.iterator* registration = (std.MasterListenerMap.iterator*) Native.Alloc(8);
+        std.MasterListenerMap.iterator* end = Module1.MapEnd((std.MasterListenerMap*) map, (std.MasterListenerMap.iterator*) Native.Alloc(8));
+        Module1.FindListener((std.MasterListenerMap*) map, registration, (IMasterRegistrationStateListener**) &key);
         Assert.Equal(0x2000u, KeyAt(registration));
         Module1.Increment(Module1.Increment(registration));
         Assert.Equal(0x90000000u, KeyAt(registration));
-        Assert.True(Module1.IteratorsDiffer((std.ea.const_iterator*) registration, (std.ea.const_iterator*) end));
+        Assert.True(Module1.IteratorsDiffer((std.MasterListenerMap.const_iterator*) registration, (std.MasterListenerMap.const_iterator*) end));
         Module1.Increment(registration);
-        Assert.True(Module1.IteratorsEqual((std.ea.const_iterator*) registration, (std.ea.const_iterator*) end));
-        Module1.Decrement((std.ea.const_iterator*) registration);
+        Assert.True(Module1.IteratorsEqual((std.MasterListenerMap.const_iterator*) registration, (std.MasterListenerMap.const_iterator*) end));
+        Module1.Decrement((std.MasterListenerMap.const_iterator*) registration);
         Assert.Equal(0x90000000u, KeyAt(registration));
 
-        std.ar.iterator* dav = (std.ar.iterator*) Native.Alloc(8);
-        std.ar.iterator* last = Module1.ListenerMapEnd((std.ar*) map, (std.ar.iterator*) Native.Alloc(8));
-        Module1.ListenerLowerBound((std.ar*) map, dav, (IDAVChangeListener**) &key);
+        std.DAVListenerMap.iterator* dav = (std.DAVListenerMap.iterator*) Native.Alloc(8);
+        std.DAVListenerMap.iterator* last = Module1.ListenerMapEnd((std.DAVListenerMap*) map, (std.DAVListenerMap.iterator*) Native.Alloc(8));
+        Module1.ListenerLowerBound((std.DAVListenerMap*) map, dav, (IDAVChangeListener**) &key);
         Assert.Equal(0x2000u, KeyAt(dav));
-        Module1.RetreatListenerConstIterator((std.ar.const_iterator*) dav);
+        Module1.RetreatListenerConstIterator((std.DAVListenerMap.const_iterator*) dav);
         Assert.Equal(0x1000u, KeyAt(dav));
         Module1.AdvanceListenerIterator(dav);
-        Module1.RetreatListenerConstIterator((std.ar.const_iterator*) last);
+        Module1.RetreatListenerConstIterator((std.DAVListenerMap.const_iterator*) last);
         Assert.Equal(0x90000000u, KeyAt(last));
-        Assert.True(Module1.ListenerIteratorNotEqual((std.ar.const_iterator*) dav, (std.ar.const_iterator*) last));
-        Assert.False(Module1.ListenerIteratorEqual((std.ar.const_iterator*) dav, (std.ar.const_iterator*) last));
+        Assert.True(Module1.ListenerIteratorNotEqual((std.DAVListenerMap.const_iterator*) dav, (std.DAVListenerMap.const_iterator*) last));
+        Assert.False(Module1.ListenerIteratorEqual((std.DAVListenerMap.const_iterator*) dav, (std.DAVListenerMap.const_iterator*) last));
         Assert.Equal(0x2000u, KeyAt(dav));
     }
 
@@ -125,11 +125,11 @@ public unsafe class ListenerMapTests
         Assert.Equal(0, AliveAfterCollection(first));
 
         WeakReference[] second = TargetsOnOwnThread(() => { object[] targets = NewObjects(); map = (IntPtr) Map(targets); return targets; });
-        Module1.EraseSubtree((std.ea*) map, *(std.eq._Node**) (*(byte**) ((byte*) map + 24) + 4));
+        Module1.EraseSubtree((std.MasterListenerMap*) map, *(std.eq._Node**) (*(byte**) ((byte*) map + 24) + 4));
         Assert.Equal(0, AliveAfterCollection(second));
 
         WeakReference[] third = TargetsOnOwnThread(() => { object[] targets = NewObjects(); map = (IntPtr) Map(targets); return targets; });
-        Module1.EraseListenerSubtree((std.ar*) map, *(std.bk._Node**) (*(byte**) ((byte*) map + 24) + 4));
+        Module1.EraseListenerSubtree((std.DAVListenerMap*) map, *(std.bk._Node**) (*(byte**) ((byte*) map + 24) + 4));
         Assert.Equal(0, AliveAfterCollection(third));
     }
 
