@@ -276,7 +276,7 @@ internal partial class Module1
                             delete((void*) CppPrxy);
                         }
                     }
-                    ResetDevicesManagerPtr((std.em*) p, pINCDevicesManager);
+                    ResetDevicesManagerPtr((std.DevicesManagerPtr*) p, pINCDevicesManager);
                 }
             }
             finally
@@ -325,7 +325,7 @@ internal partial class Module1
                             delete((void*) CppPrxy);
                         }
                     }
-                    ResetNotifierPtr((std.el*) p, pINCNotifier);
+                    ResetNotifierPtr((std.NotifierPtr*) p, pINCNotifier);
                 }
             }
             finally
@@ -394,25 +394,25 @@ internal partial class Module1
         return i;
     }
 
-    unsafe internal static std.el* InitNotifierPtr(std.el* e, NCNotifierCppPrxy* _Ptr)
+    unsafe internal static std.NotifierPtr* InitNotifierPtr(std.NotifierPtr* e, NCNotifierCppPrxy* _Ptr)
     {
         *((int*) e) = (int) _Ptr;
         return e;
     }
 
-    unsafe internal static NCNotifierCppPrxy* GetNotifierPtr(std.el* e)
+    unsafe internal static NCNotifierCppPrxy* GetNotifierPtr(std.NotifierPtr* e)
     {
         NCNotifierCppPrxy* rtnval = (NCNotifierCppPrxy*) *((int*) e);
         return rtnval;
     }
 
-    unsafe internal static std.em* InitDevicesManagerPtr(std.em* e, NCDevicesManagerCppPrxy* _Ptr)
+    unsafe internal static std.DevicesManagerPtr* InitDevicesManagerPtr(std.DevicesManagerPtr* e, NCDevicesManagerCppPrxy* _Ptr)
     {
         *((int*) e) = (int) _Ptr;
         return e;
     }
 
-    unsafe internal static NCDevicesManagerCppPrxy* GetDevicesManagerPtr(std.em* e)
+    unsafe internal static NCDevicesManagerCppPrxy* GetDevicesManagerPtr(std.DevicesManagerPtr* e)
     {
         NCDevicesManagerCppPrxy* rtnval = (NCDevicesManagerCppPrxy*) *((int*) e);
         return rtnval;

@@ -633,7 +633,7 @@ internal partial class Module1 {
 
 	internal unsafe static sbyte* LogicErrorWhat(std.logic_error* error)
 	{
-		return CStr((std.bb*)((byte*)error+12));
+		return CStr((std.@string*)((byte*)error+12));
 	}
 
 	internal static EllemexConnect.DAVPropertyTypes ToNativePropertyType(EllemexConnect.Core.NCDAVPropertyTypes type)

@@ -84,22 +84,22 @@ internal partial class Module1
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.bc* AssignWideString(std.bc* p0, char* p1);
+	public unsafe static extern std.wstring* AssignWideString(std.wstring* p0, char* p1);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void DestroyWideString(std.bc* p0);
+	public unsafe static extern void DestroyWideString(std.wstring* p0);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.bc* AppendWideString(std.bc* p0, char* p1);
+	public unsafe static extern std.wstring* AppendWideString(std.wstring* p0, char* p1);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern char* GetWideStringChars(std.bc* p0);
+	public unsafe static extern char* GetWideStringChars(std.wstring* p0);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -109,7 +109,7 @@ internal partial class Module1
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.bb* AssignNarrowString(std.bb* p0, sbyte* p1);
+	public unsafe static extern std.@string* AssignNarrowString(std.@string* p0, sbyte* p1);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -124,17 +124,17 @@ internal partial class Module1
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.bb* AssignNarrowString(std.bb* p0, std.bb* p1);
+	public unsafe static extern std.@string* AssignNarrowString(std.@string* p0, std.@string* p1);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void DestroyNarrowString(std.bb* p0);
+	public unsafe static extern void DestroyNarrowString(std.@string* p0);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern sbyte* GetNarrowStringChars(std.bb* p0);
+	public unsafe static extern sbyte* GetNarrowStringChars(std.@string* p0);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -229,13 +229,13 @@ internal partial class Module1
 	[DllImport("NCNative", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.bc* AssignWideString(std.bc* p0, std.bc* p1);
+	public unsafe static extern std.wstring* AssignWideString(std.wstring* p0, std.wstring* p1);
 
 	[DllImport("NCNative", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
-	public unsafe static extern bool WideStringsEqual(std.bc* p0, std.bc* p1);
+	public unsafe static extern bool WideStringsEqual(std.wstring* p0, std.wstring* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -475,23 +475,23 @@ internal partial class Module1
 		return (Core.IDAVChangeListener)gCHandle.Target;
 	}
 
-	internal unsafe static std.n* ConstructCharPtr(std.n* e, sbyte* _Ptr)
+	internal unsafe static std.CharPtr* ConstructCharPtr(std.CharPtr* e, sbyte* _Ptr)
 	{
 		*(int*)(void*)e = (int)_Ptr;
 		return e;
 	}
 
-	internal unsafe static void DestroyCharPtr(std.n* e)
+	internal unsafe static void DestroyCharPtr(std.CharPtr* e)
 	{
 		delete((void*)(*(int*)(void*)e));
 	}
 
-	internal unsafe static sbyte* GetCharPtr(std.n* e)
+	internal unsafe static sbyte* GetCharPtr(std.CharPtr* e)
 	{
 		return (sbyte*)(*(int*)(void*)e);
 	}
 
-	internal unsafe static sbyte* ReleaseCharPtr(std.n* e)
+	internal unsafe static sbyte* ReleaseCharPtr(std.CharPtr* e)
 	{
 		sbyte* result = (sbyte*)(*(int*)e);
 		*(int*)e = 0;

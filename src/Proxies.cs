@@ -50,8 +50,8 @@ internal partial class Module1
         {
             *((int*) ((byte*) GetStartupParams(e) + offset)) = *((int*) ((byte*) @params + offset));
         }
-        InitNotifierPtr((std.el*) ((byte*) e + 120), null);
-        InitDevicesManagerPtr((std.em*) ((byte*) e + 124), null);
+        InitNotifierPtr((std.NotifierPtr*) ((byte*) e + 120), null);
+        InitDevicesManagerPtr((std.DevicesManagerPtr*) ((byte*) e + 124), null);
         *((int*) ((byte*) e + 128)) = (int) CreateMutexW(null, 0, null);
         return e;
     }

@@ -20,6 +20,8 @@ namespace std {
     internal struct eq { internal struct _Node { } }
     internal struct locale { internal struct facet { } }
     internal struct CallbackEntry { }
+    internal struct CharPtr { }
+    internal struct DevicesManagerPtr { }
     internal struct CallbackMapNodes { }
     internal struct CallbackMapPointers { }
     internal struct CallbackMapValue { }
@@ -39,6 +41,7 @@ namespace std {
     internal struct ListenerTreeNodes { }
     internal struct ListenerTreePointers { }
     internal struct NotifierMapNodes { }
+    internal struct NotifierPtr { }
     internal struct NotifierMapPointers { }
     internal struct NotifierMapValue { }
     internal struct ProxyAllocator { }
@@ -53,8 +56,6 @@ namespace std {
     internal struct aw { }
     internal struct az { }
     internal struct ba { }
-    internal struct bb { }
-    internal struct bc { }
     internal struct bg { }
     internal struct bi { }
     internal struct bj { }
@@ -69,8 +70,6 @@ namespace std {
     internal struct eb { }
     internal struct ee { }
     internal struct ef { }
-    internal struct el { }
-    internal struct em { }
     internal struct eo { }
     internal struct ep { }
     internal struct er { }
@@ -85,7 +84,8 @@ namespace std {
     internal struct ft { }
     internal struct fy { }
     internal struct logic_error { }
-    internal struct n { }
+    internal struct @string { }
+    internal struct wstring { }
 }
 
 internal struct InfoServiceRoot { }
@@ -238,20 +238,20 @@ internal partial class Module1 {
         return copy;
     }
     // auto_ptr::reset: deletes the held pointer when another one is given.
-    internal static unsafe void ResetDevicesManagerPtr(std.em* e, NCDevicesManagerCppPrxy* _Ptr) {
+    internal static unsafe void ResetDevicesManagerPtr(std.DevicesManagerPtr* e, NCDevicesManagerCppPrxy* _Ptr) {
         if (GetDevicesManagerPtr(e) != _Ptr) {
             delete(GetDevicesManagerPtr(e));
         }
         InitDevicesManagerPtr(e, _Ptr);
     }
-    internal static unsafe void ResetNotifierPtr(std.el* e, NCNotifierCppPrxy* _Ptr) {
+    internal static unsafe void ResetNotifierPtr(std.NotifierPtr* e, NCNotifierCppPrxy* _Ptr) {
         if (GetNotifierPtr(e) != _Ptr) {
             delete(GetNotifierPtr(e));
         }
         InitNotifierPtr(e, _Ptr);
     }
     // basic_string::c_str: +4 holds the characters while the capacity (+24) is under 16, else a pointer to them.
-    internal static unsafe sbyte* CStr(std.bb* e) {
+    internal static unsafe sbyte* CStr(std.@string* e) {
         if (*(uint*)((byte*)e + 24) < 16u) {
             return (sbyte*)((byte*)e + 4);
         }

@@ -89,7 +89,7 @@ public unsafe class RecordTests
     [Fact]
     public void CharPointerOwnerHandsItsPointerOver()
     {
-        std.n* owner = (std.n*) Native.Alloc(4);
+        std.CharPtr* owner = (std.CharPtr*) Native.Alloc(4);
         sbyte* text = (sbyte*) Native.Alloc(4);
         Module1.ConstructCharPtr(owner, text);
         Assert.True(Module1.GetCharPtr(owner) == text);
