@@ -220,7 +220,7 @@ internal partial class Module1
         return (StartupParams*) ((byte*) e + 8);
     }
 
-    unsafe internal static void FreeEntryRoot(std.ee* e)
+    unsafe internal static void FreeEntryRoot(std.MasterListenerPairSource* e)
     {
         MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));
@@ -229,7 +229,7 @@ internal partial class Module1
         *((int*) q) = 0;
     }
 
-    unsafe internal static void FreeEntryRoot(std.ef* e)
+    unsafe internal static void FreeEntryRoot(std.MasterListenerPair* e)
     {
         MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));
@@ -551,7 +551,7 @@ internal partial class Module1
         return rtnptr;
     }
 
-    unsafe internal static IMasterRegistrationStateListener** KeyOfValue(std.ef* _Val)
+    unsafe internal static IMasterRegistrationStateListener** KeyOfValue(std.MasterListenerPair* _Val)
     {
         return (IMasterRegistrationStateListener**) _Val;
     }
@@ -578,7 +578,7 @@ internal partial class Module1
 
     unsafe internal static void DestroyNode(std.fa* e, std.eq._Node* _Ptr)
     {
-        std.ef* value = (std.ef*) ((byte*) _Ptr + 12);
+        std.MasterListenerPair* value = (std.MasterListenerPair*) ((byte*) _Ptr + 12);
         MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -615,9 +615,9 @@ internal partial class Module1
         return (std.eq._Node*) *((int*) ((byte*) e + 4));
     }
 
-    unsafe internal static std.ef* ValueOf(std.eq._Node* _Pnode)
+    unsafe internal static std.MasterListenerPair* ValueOf(std.eq._Node* _Pnode)
     {
-        return (std.ef*) ((byte*) _Pnode + 12);
+        return (std.MasterListenerPair*) ((byte*) _Pnode + 12);
     }
 
     unsafe internal static uint MaxSize(std.MasterListenerMap* e)
@@ -669,7 +669,7 @@ internal partial class Module1
         return 536870911u;
     }
 
-    unsafe internal static std.ef* CopyEntry(std.ef* e, std.ef* _Right)
+    unsafe internal static std.MasterListenerPair* CopyEntry(std.MasterListenerPair* e, std.MasterListenerPair* _Right)
     {
         *((int*) e) = *((int*) _Right);
         int* q = (int*) ((byte*) e + 4);
@@ -689,7 +689,7 @@ internal partial class Module1
             {
                 EraseSubtree(e, *((std.eq._Node**) ((byte*) p + 8)));
                 p = *((std.eq._Node**) p);
-                std.ef* value = (std.ef*) ((byte*) _Rootnode + 12);
+                std.MasterListenerPair* value = (std.MasterListenerPair*) ((byte*) _Rootnode + 12);
                 MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
                 IntPtr handle = new IntPtr(*((int*) q));
                 System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) handle;
@@ -800,7 +800,7 @@ internal partial class Module1
         return e;
     }
 
-    unsafe internal static std.ef* CopyEntry(std.ef* e, std.ee* _Right)
+    unsafe internal static std.MasterListenerPair* CopyEntry(std.MasterListenerPair* e, std.MasterListenerPairSource* _Right)
     {
         *((int*) e) = *((int*) _Right);
         int* q = (int*) ((byte*) e + 4);
@@ -813,7 +813,7 @@ internal partial class Module1
 
     unsafe internal static void DestroyValue(std.eq._Node* _Ptr)
     {
-        std.ef* value = (std.ef*) ((byte*) _Ptr + 12);
+        std.MasterListenerPair* value = (std.MasterListenerPair*) ((byte*) _Ptr + 12);
         MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -850,7 +850,7 @@ internal partial class Module1
 
     unsafe internal static void* DeleteNode(std.eq._Node* e, uint i)
     {
-        std.ef* value = (std.ef*) ((byte*) e + 12);
+        std.MasterListenerPair* value = (std.MasterListenerPair*) ((byte*) e + 12);
         MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -865,7 +865,7 @@ internal partial class Module1
 
     unsafe internal static void DestructNode(std.eq._Node* e)
     {
-        std.ef* value = (std.ef*) ((byte*) e + 12);
+        std.MasterListenerPair* value = (std.MasterListenerPair*) ((byte*) e + 12);
         MasterListenerRoot* q = (MasterListenerRoot*) ((byte*) value + 4);
         IntPtr p = new IntPtr(*((int*) q));
         System.Runtime.InteropServices.GCHandle h = (System.Runtime.InteropServices.GCHandle) p;
@@ -873,7 +873,7 @@ internal partial class Module1
         *((int*) q) = 0;
     }
 
-    unsafe internal static std.ee* InitEntry(std.ee* e, IMasterRegistrationStateListener** _Val1, MasterListenerRoot* _Val2)
+    unsafe internal static std.MasterListenerPairSource* InitEntry(std.MasterListenerPairSource* e, IMasterRegistrationStateListener** _Val1, MasterListenerRoot* _Val2)
     {
         *((int*) e) = *((int*) _Val1);
         int* q = (int*) ((byte*) e + 4);
@@ -900,7 +900,7 @@ internal partial class Module1
         return ConnectionState.Unknown;
     }
 
-    unsafe internal static void FreeEntryRoot(std.fs* e)
+    unsafe internal static void FreeEntryRoot(std.ListenerPairSource* e)
     {
         ListenerRoot* q = (ListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));
@@ -909,7 +909,7 @@ internal partial class Module1
         *((int*) q) = 0;
     }
 
-    unsafe internal static void FreeEntryRoot(std.ft* e)
+    unsafe internal static void FreeEntryRoot(std.ListenerPair* e)
     {
         ListenerRoot* q = (ListenerRoot*) ((byte*) e + 4);
         IntPtr p = new IntPtr(*((int*) q));

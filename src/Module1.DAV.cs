@@ -39,7 +39,7 @@ internal partial class Module1 {
 	return EllemexConnect.Core.DAVFileServiceMethodType.EUndefined;
 	}
 
-	internal unsafe static void FreeListenerPair(std.az* pair)
+	internal unsafe static void FreeListenerPair(std.DAVListenerPairSource* pair)
 	{
 		DAVListenerRoot* root = (DAVListenerRoot*)((byte*)pair+4);
 		IntPtr pointer = new IntPtr(*(int*)root);
@@ -48,7 +48,7 @@ internal partial class Module1 {
 		*(int*)root = 0;
 	}
 
-	internal unsafe static void FreeListenerValue(std.ba* pair)
+	internal unsafe static void FreeListenerValue(std.DAVListenerPair* pair)
 	{
 		DAVListenerRoot* root = (DAVListenerRoot*)((byte*)pair+4);
 		IntPtr pointer = new IntPtr(*(int*)root);
@@ -253,7 +253,7 @@ internal partial class Module1 {
 		return (std.bk._Node**)(*((int*)map+6)+4);
 	}
 
-	internal unsafe static EllemexConnect.IDAVChangeListener** ListenerEntryKey(std.ba* _Val)
+	internal unsafe static EllemexConnect.IDAVChangeListener** ListenerEntryKey(std.DAVListenerPair* _Val)
 	{
 		return (EllemexConnect.IDAVChangeListener**)_Val;
 	}
@@ -344,9 +344,9 @@ internal partial class Module1 {
 		return (std.bk._Node*)*((int*)iterator+1);
 	}
 
-	internal unsafe static std.ba* NodeValue(std.bk._Node* _Pnode)
+	internal unsafe static std.DAVListenerPair* NodeValue(std.bk._Node* _Pnode)
 	{
-		return (std.ba*)((byte*)_Pnode+12);
+		return (std.DAVListenerPair*)((byte*)_Pnode+12);
 	}
 
 	internal unsafe static uint ListenerMapMaxSize(std.DAVListenerMap* map)
@@ -403,7 +403,7 @@ internal partial class Module1 {
 	}
 
 	[SpecialName()]
-	internal unsafe static std.ba* CopyListenerEntry(std.ba* entry, std.ba* other)
+	internal unsafe static std.DAVListenerPair* CopyListenerEntry(std.DAVListenerPair* entry, std.DAVListenerPair* other)
 	{
 		((*(int*)entry))=(*(int*)other);
 		System.Runtime.InteropServices.GCHandle otherHandle;
@@ -486,7 +486,7 @@ internal partial class Module1 {
 		return tree;
 	}
 
-	internal unsafe static std.ba* CopyListenerPair(std.ba* entry, std.az* _Right)
+	internal unsafe static std.DAVListenerPair* CopyListenerPair(std.DAVListenerPair* entry, std.DAVListenerPairSource* _Right)
 	{
 		((*(int*)entry))=(*(int*)_Right);
 		System.Runtime.InteropServices.GCHandle otherHandle;
@@ -563,7 +563,7 @@ internal partial class Module1 {
 		*(int*)root = 0;
 	}
 
-	internal unsafe static std.az* InitListenerPair(std.az* pair, EllemexConnect.IDAVChangeListener** _Val1, DAVListenerRoot* _Val2)
+	internal unsafe static std.DAVListenerPairSource* InitListenerPair(std.DAVListenerPairSource* pair, EllemexConnect.IDAVChangeListener** _Val1, DAVListenerRoot* _Val2)
 	{
 		((*(int*)pair))=(*(int*)_Val1);
 		System.Runtime.InteropServices.GCHandle otherHandle;

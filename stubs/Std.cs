@@ -20,15 +20,17 @@ namespace std {
     internal struct eq { internal struct _Node { } }
     internal struct locale { internal struct facet { } }
     internal struct CallbackEntry { }
-    internal struct CharPtr { }
-    internal struct DevicesManagerPtr { }
     internal struct CallbackMapNodes { }
     internal struct CallbackMapPointers { }
     internal struct CallbackMapValue { }
     internal struct CallbackSet { }
     internal struct CallbackTreeNodes { }
     internal struct CallbackTreeValue { }
+    internal struct CharPtr { }
     internal struct ConstCallbackEntry { }
+    internal struct DAVListenerPair { }
+    internal struct DAVListenerPairSource { }
+    internal struct DevicesManagerPtr { }
     internal struct ListenerAllocator { }
     internal struct ListenerContainerBase { }
     internal struct ListenerContainerProxy { }
@@ -40,10 +42,12 @@ namespace std {
     internal struct ListenerTreeBase { }
     internal struct ListenerTreeNodes { }
     internal struct ListenerTreePointers { }
+    internal struct MasterListenerPair { }
+    internal struct MasterListenerPairSource { }
     internal struct NotifierMapNodes { }
-    internal struct NotifierPtr { }
     internal struct NotifierMapPointers { }
     internal struct NotifierMapValue { }
+    internal struct NotifierPtr { }
     internal struct ProxyAllocator { }
     internal struct SubscriberMapNodes { }
     internal struct SubscriberMapPointers { }
@@ -54,8 +58,6 @@ namespace std {
     internal struct _Container_base_aux { }
     internal struct _Iterator_base_aux { }
     internal struct aw { }
-    internal struct az { }
-    internal struct ba { }
     internal struct bg { }
     internal struct bi { }
     internal struct bj { }
@@ -68,8 +70,6 @@ namespace std {
     internal struct cd { }
     internal struct ce { }
     internal struct eb { }
-    internal struct ee { }
-    internal struct ef { }
     internal struct eo { }
     internal struct ep { }
     internal struct er { }
@@ -80,8 +80,6 @@ namespace std {
     internal struct fb { }
     internal struct fc { }
     internal struct fd { }
-    internal struct fs { }
-    internal struct ft { }
     internal struct fy { }
     internal struct logic_error { }
     internal struct @string { }

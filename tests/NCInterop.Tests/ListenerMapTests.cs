@@ -143,8 +143,8 @@ public unsafe class ListenerMapTests
         byte* pair = Native.Alloc(8);
         byte* entry = Native.Alloc(8);
         Module1.CopyListenerPair((std.ListenerPair*) pair, (std.ListenerPair*) source);
-        Module1.CopyEntry((std.ef*) entry, (std.ef*) source);
-        Module1.FreeEntryRoot((std.ef*) source);
+        Module1.CopyEntry((std.MasterListenerPair*) entry, (std.MasterListenerPair*) source);
+        Module1.FreeEntryRoot((std.MasterListenerPair*) source);
         foreach (IntPtr copy in new[] { (IntPtr) pair, (IntPtr) entry })
         {
             Assert.Equal(0x1000u, *(uint*) copy);
