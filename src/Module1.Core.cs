@@ -402,8 +402,7 @@ internal partial class Module1
 
     unsafe internal static NCNotifierCppPrxy* GetNotifierPtr(std.NotifierPtr* e)
     {
-        NCNotifierCppPrxy* rtnval = (NCNotifierCppPrxy*) *((int*) e);
-        return rtnval;
+        return (NCNotifierCppPrxy*) *((int*) e);
     }
 
     unsafe internal static std.DevicesManagerPtr* InitDevicesManagerPtr(std.DevicesManagerPtr* e, NCDevicesManagerCppPrxy* _Ptr)
@@ -414,8 +413,7 @@ internal partial class Module1
 
     unsafe internal static NCDevicesManagerCppPrxy* GetDevicesManagerPtr(std.DevicesManagerPtr* e)
     {
-        NCDevicesManagerCppPrxy* rtnval = (NCDevicesManagerCppPrxy*) *((int*) e);
-        return rtnval;
+        return (NCDevicesManagerCppPrxy*) *((int*) e);
     }
 
     unsafe internal static bool IteratorsEqual(std.MasterListenerMap.const_iterator* e, std.MasterListenerMap.const_iterator* _Right)
@@ -535,20 +533,17 @@ internal partial class Module1
 
     unsafe internal static std.eq._Node** LeftMost(std.MasterListenerMap* e)
     {
-        std.eq._Node** rtnptr = (std.eq._Node**) *((int*) ((byte*) e + 24));
-        return rtnptr;
+        return (std.eq._Node**) *((int*) ((byte*) e + 24));
     }
 
     unsafe internal static std.eq._Node** RightMost(std.MasterListenerMap* e)
     {
-        std.eq._Node** rtnptr = (std.eq._Node**) (*((int*) ((byte*) e + 24)) + 8);
-        return rtnptr;
+        return (std.eq._Node**) (*((int*) ((byte*) e + 24)) + 8);
     }
 
     unsafe internal static std.eq._Node** Root(std.MasterListenerMap* e)
     {
-        std.eq._Node** rtnptr = (std.eq._Node**) (*((int*) ((byte*) e + 24)) + 4);
-        return rtnptr;
+        return (std.eq._Node**) (*((int*) ((byte*) e + 24)) + 4);
     }
 
     unsafe internal static IMasterRegistrationStateListener** KeyOfValue(std.MasterListenerPair* _Val)

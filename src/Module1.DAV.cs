@@ -271,13 +271,7 @@ internal partial class Module1 {
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool KeyLess(std.aw* comparer, EllemexConnect.IDAVChangeListener** _Left, EllemexConnect.IDAVChangeListener** _Right)
 	{
-			bool isLess;
-		if ((uint)(*(int*)_Left)<(uint)(*(int*)_Right)) {
-				isLess =true;
-		} else {
-			isLess =false;
-		}
-		return isLess;
+		return (uint)(*(int*)_Left)<(uint)(*(int*)_Right);
 	}
 
 	internal unsafe static void DeallocateNode(std.bv* allocator, std.bk._Node* _Ptr, uint count)
@@ -613,19 +607,13 @@ internal partial class Module1 {
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IteratorBaseEqual(std._Iterator_base_aux* iterator, std._Iterator_base_aux* _Other)
 	{
-		return (bool)((byte)((*(int*)iterator==*(int*)_Other) ? 1 : 0)!=0);
+		return *(int*)iterator==*(int*)_Other;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IteratorBaseHasContainer(std._Iterator_base_aux* iterator)
 	{
-			int hasContainer;
-		if ((*(int*)iterator==0)) {
-				hasContainer =0;
-		} else {
-			hasContainer =1;
-		}
-		return hasContainer!=0;
+		return *(int*)iterator!=0;
 	}
 
 	internal unsafe static void DestroyContainerBase(std._Container_base_aux* container)
